@@ -21,7 +21,7 @@ namespace QUADATO.Harness.Hoops
 
 		#region properties
 
-		public Vector3 Direction { set { HPInvoke.HC_Move_Distant_Light(_key, value.x, value.y, value.z); } }
+		public Vector3 Direction { get { float di, dj, dk; HPInvoke.HC_Show_Distant_Light(_key, out di, out dj, out dk); return new Vector3(di, dj, dk); } set { HPInvoke.HC_Move_Distant_Light(_key, value.x, value.y, value.z); } }
 
 		#endregion properties
 

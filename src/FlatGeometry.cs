@@ -40,17 +40,54 @@ namespace QUADATO.Harness.Hoops
 		#region protected methods
 
 		/// <summary>
-		/// Subclasses must override; the base returns null, which Normal would dereference.
+		/// The three defining points: three points on the circle for a circle, circular arc, chord
+		/// or wedge; center, major and minor axis ends for an ellipse or elliptical arc.
 		/// </summary>
 		protected override Point3[] GetPointArray()
 		{
-			Debug.Assert(false);
-			return null;
+			float[] points;
+			if (IsCircle())
+				HPInvoke.HC_Show_Circle(_key, out points);
+			else if (IsCircularArc())
+				HPInvoke.HC_Show_Circular_Arc(_key, out points);
+			else if (IsCircularChord())
+				HPInvoke.HC_Show_Circular_Chord(_key, out points);
+			else if (IsCircularWedge())
+				HPInvoke.HC_Show_Circular_Wedge(_key, out points);
+			else if (IsEllipse())
+				HPInvoke.HC_Show_Ellipse(_key, out points);
+			else
+			{
+				float start, end;
+				HPInvoke.HC_Show_Elliptical_Arc(_key, out points, out start, out end);
+			}
+			return ToPoints(points);
 		}
 
+		/// <summary>
+		/// Replaces the three defining points; an elliptical arc keeps its start and end.
+		/// </summary>
 		protected override void SetPointArray(Point3[] points)
 		{
-			Debug.Assert(false);
+			Debug.Assert(points.Length >= _pointCount);
+			var data = ToArray(new[] { points[0], points[1], points[2] });
+			if (IsCircle())
+				HPInvoke.HC_Edit_Circle(_key, data);
+			else if (IsCircularArc())
+				HPInvoke.HC_Edit_Circular_Arc(_key, data);
+			else if (IsCircularChord())
+				HPInvoke.HC_Edit_Circular_Chord(_key, data);
+			else if (IsCircularWedge())
+				HPInvoke.HC_Edit_Circular_Wedge(_key, data);
+			else if (IsEllipse())
+				HPInvoke.HC_Edit_Ellipse(_key, data);
+			else
+			{
+				float[] old;
+				float start, end;
+				HPInvoke.HC_Show_Elliptical_Arc(_key, out old, out start, out end);
+				HPInvoke.HC_Edit_Elliptical_Arc(_key, data, start, end);
+			}
 		}
 
 		/// <summary>

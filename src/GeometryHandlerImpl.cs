@@ -114,7 +114,7 @@ namespace QUADATO.Harness.Hoops
         public long InsertMarker(Point3 center)
         {
             // Inserts into the currently open segment.
-            return Module1.HC_Insert_Marker(center.X, center.Y, center.Z);
+            return Module1.HC_Insert_Marker(center.x, center.y, center.z);
         }
 
         public long InsertArc(Point3 center, float radius, double start, double end)
@@ -141,8 +141,8 @@ namespace QUADATO.Harness.Hoops
 
         public long InsertAnnotation(string text, Point3 position, Point3 target, Hoops3d hoops3d)
         {
-            // The position argument is not used; Point3.Zero and a zero size are passed instead.
-            return InsertMeasure(text, Point3.Zero, target, 0f, hoops3d, "annotation");
+            // A zero size gives the annotation the default font.
+            return InsertMeasure(text, position, target, 0f, hoops3d, "annotation");
         }
 
 

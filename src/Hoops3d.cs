@@ -288,6 +288,9 @@ namespace QUADATO.Harness.Hoops
             segment.Open();
 
             String standardColor = "R=1.0 G=1.0 B=1.0";
+            segment.Color = standardColor;
+
+            // The transmission is appended after the colour is set, so it is kept.
             if (segment.Name.Contains("side"))
             {
                 segment.Color += ", faces=(transmission = (R = 0.75 G = 0.75 B = 0.75))";
@@ -296,7 +299,6 @@ namespace QUADATO.Harness.Hoops
             {
                 segment.Visibility = @"lights=on, faces=on, edges=off";
             }
-            segment.Color = standardColor;
 
             // Closes the segment opened at the start of this method.
             Native.HC_Close_Segment();
@@ -647,7 +649,7 @@ namespace QUADATO.Harness.Hoops
             _Fit(win);
         }
 
-        public void Fit(Sphere bs)
+        public void Fit(QUADATO.Harness.MathLib.Geometries.Sphere bs)
         {
             _Fit(bs);
         }
@@ -713,9 +715,8 @@ namespace QUADATO.Harness.Hoops
         {
             // The comment is inserted inside single quotes, so a quote in the text ends the option
             // value early.
-            StringPtr option = new StringPtr(string.Format("code generation comment = '{0}'", comment));
-
-            Native.HC_Define_System_Options(option.ToCharPointer());
+            using (StringPtr option = new StringPtr(string.Format("code generation comment = '{0}'", comment)))
+                Native.HC_Define_System_Options(option.ToCharPointer());
         }
 
         unsafe public void ShowBounds(Segment seg, [MarshalAs(UnmanagedType.U1)] bool show)

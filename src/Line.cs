@@ -28,8 +28,8 @@ namespace QUADATO.Harness.Hoops
         /// A line is edited as a whole, so setting one end reads the current other end and writes
         /// both back unchanged.
         /// </summary>
-        public Point3 Start { set { Point3 end = this.End; Module1.HC_Edit_Line(_key, value.x, value.y, value.z, end.x, end.y, end.z); } }
-        public Point3 End { set { Point3 start = this.Start; Module1.HC_Edit_Line(_key, start.x, start.y, start.z, value.x, value.y, value.z); } }
+        public Point3 Start { get { float[] p; Module1.HC_Show_Line(_key, out p); return new Point3(p[0], p[1], p[2]); } set { Point3 end = this.End; Module1.HC_Edit_Line(_key, value.x, value.y, value.z, end.x, end.y, end.z); } }
+        public Point3 End { get { float[] p; Module1.HC_Show_Line(_key, out p); return new Point3(p[3], p[4], p[5]); } set { Point3 start = this.Start; Module1.HC_Edit_Line(_key, start.x, start.y, start.z, value.x, value.y, value.z); } }
 
         #endregion Properties
 

@@ -25,7 +25,7 @@ namespace QUADATO.Harness.Hoops
 
         #region Properties
 
-        public Point3 Position { set { Module1.HC_Move_Light_Position(_key, value.x, value.y, value.z); } }
+        public Point3 Position { get { float x, y, z; Module1.HC_Show_Local_Light(_key, out x, out y, out z); return new Point3(x, y, z); } set { Module1.HC_Move_Light_Position(_key, value.x, value.y, value.z); } }
 
         #endregion Properties
 

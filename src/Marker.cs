@@ -24,7 +24,7 @@ namespace QUADATO.Harness.Hoops
 
         #region Properties
 
-        public Point3 Position { set { Module1.HC_Edit_Marker(_key, value.x, value.y, value.z); } }
+        public Point3 Position { get { float x, y, z; Module1.HC_Show_Marker(_key, out x, out y, out z); return new Point3(x, y, z); } set { Module1.HC_Edit_Marker(_key, value.x, value.y, value.z); } }
 
         #endregion Properties
 

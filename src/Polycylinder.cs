@@ -29,7 +29,7 @@ namespace QUADATO.Harness.Hoops
         /// Only the capping string is changed; the zero counts leave points and radii as they are,
         /// and the native string is released even if the call throws.
         /// </summary>
-        public unsafe String Capping { set { StringPtr s = new StringPtr(value); try { Module1.HC_Edit_PolyCylinder(_key, 0, 0, 0, 0, s.ToCharPointer()); } finally { s.Dispose(); } } }
+        public unsafe String Capping { get { Single[] points, radii; String capping; Module1.HC_Show_PolyCylinder(_key, out points, out radii, out capping); return capping ?? String.Empty; } set { StringPtr s = new StringPtr(value); try { Module1.HC_Edit_PolyCylinder(_key, 0, 0, 0, 0, s.ToCharPointer()); } finally { s.Dispose(); } } }
 
         #endregion Properties
 

@@ -459,7 +459,7 @@ namespace QUADATO.Harness.Hoops
         /// <param name="value">The value.</param>
         public void set_UnicodeOption(String prop, String value)
         {
-            Debug.Fail("dodelat");
+            SetStringOneOption("unicode options", prop, value);
         }
 
         /// <summary>
@@ -469,14 +469,21 @@ namespace QUADATO.Harness.Hoops
         /// <param name="data">The data.</param>
         public void set_UserData(Int32 index, Byte[] data)
         {
-            // Only a null or empty array is handled here, by removing the user data at that index;
-            // a non-empty array is not written by this method.
+            // A null or empty array removes the user data at that index; any other array is
+            // stored there.
             if (data == null || data.Length <= 0)
             {
                 // The unset call acts on the currently open segment, so this segment is opened
                 // around it.
                 HC_Open_Segment_By_Key(_key);
                 HC_UnSet_One_User_Data(index);
+                HC_Close_Segment();
+            }
+            else
+            {
+                // The set call also acts on the currently open segment.
+                HC_Open_Segment_By_Key(_key);
+                HC_Set_User_Data(index, data);
                 HC_Close_Segment();
             }
         }
@@ -487,9 +494,19 @@ namespace QUADATO.Harness.Hoops
         /// <param name="index">The index.</param>
         public byte[] get_NetUserData(Int32 index)
         {
-            // This reads the user data stored at this segment and returns the same value as
-            // get_UserData.
-            return get_UserData(index);
+            // The data comes from this segment or, when it has none at that index, from the
+            // nearest owner that has; null when none has.
+            byte[] data;
+            HC_Open_Segment_By_Key(_key);
+            try
+            {
+                HC_Show_One_Net_User_Data(index, out data);
+            }
+            finally
+            {
+                HC_Close_Segment();
+            }
+            return data;
         }
 
         /// <summary>
@@ -966,10 +983,7 @@ namespace QUADATO.Harness.Hoops
         /// <value>The UNICODE options.</value>
         public string UnicodeOptions
         {
-            set
-            {
-                Debug.Fail("dodìlat");
-            }
+            set { SetStringOption("unicode options", value); }
         }
 
         /// <summary>
@@ -3441,11 +3455,18 @@ namespace QUADATO.Harness.Hoops
 
 
             /// <summary>
-            /// Sets the camera.
+            /// Gets or sets the camera position.
             /// </summary>
             /// <value>The position.</value>
             public Point3 Position
             {
+                get
+                {
+                    float x, y, z;
+                    using (StringPtr path = _seg.Path)
+                        HC_QShow_Camera_Position(path, out x, out y, out z);
+                    return new Point3(x, y, z);
+                }
                 set
                 {
                     // An invalid point removes the whole camera, not just its position. The same
@@ -3464,11 +3485,18 @@ namespace QUADATO.Harness.Hoops
             }
 
             /// <summary>
-            /// Sets the camera target.
+            /// Gets or sets the camera target.
             /// </summary>
             /// <value>The target.</value>
             public Point3 Target
             {
+                get
+                {
+                    float x, y, z;
+                    using (StringPtr path = _seg.Path)
+                        HC_QShow_Camera_Target(path, out x, out y, out z);
+                    return new Point3(x, y, z);
+                }
                 set
                 {
                     if (value.IsValid())
@@ -3485,11 +3513,18 @@ namespace QUADATO.Harness.Hoops
             }
 
             /// <summary>
-            /// Sets the up camera.
+            /// Gets or sets the up camera.
             /// </summary>
             /// <value>The up.</value>
             public Vector3 Up
             {
+                get
+                {
+                    float x, y, z;
+                    using (StringPtr path = _seg.Path)
+                        HC_QShow_Camera_Up_Vector(path, out x, out y, out z);
+                    return new Vector3(x, y, z);
+                }
                 set
                 {
                     if (value.IsValid())
@@ -3506,19 +3541,25 @@ namespace QUADATO.Harness.Hoops
             }
 
             /// <summary>
-            /// Sets the width of the camera.
+            /// Gets or sets the width of the camera.
             /// </summary>
             /// <value>The width.</value>
             public Single Width
             {
+                get
+                {
+                    float width, height;
+                    using (StringPtr path = _seg.Path)
+                        HC_QShow_Camera_Field(path, out width, out height);
+                    return width;
+                }
                 set
                 {
                     // NaN removes the whole camera; any other value, including zero or infinity,
                     // is passed on.
                     if (!Single.IsNaN(value))
                     {
-                        // The other field side is read through Height, which has no getter in this
-                        // class, so it must come from elsewhere.
+                        // The height keeps its current value, read back through Height.
                         using (StringPtr path = _seg.Path)
                             HC_QSet_Camera_Field(path, value, Height);
                     }
@@ -3531,11 +3572,18 @@ namespace QUADATO.Harness.Hoops
             }
 
             /// <summary>
-            /// Sets the height of the camera.
+            /// Gets or sets the height of the camera.
             /// </summary>
             /// <value>The height.</value>
             public Single Height
             {
+                get
+                {
+                    float width, height;
+                    using (StringPtr path = _seg.Path)
+                        HC_QShow_Camera_Field(path, out width, out height);
+                    return height;
+                }
                 set
                 {
                     if (!Single.IsNaN(value))
@@ -3552,11 +3600,18 @@ namespace QUADATO.Harness.Hoops
             }
 
             /// <summary>
-            /// Sets the camera projection.
+            /// Gets or sets the camera projection.
             /// </summary>
             /// <value>The projection.</value>
             public string Projection
             {
+                get
+                {
+                    string projection;
+                    using (StringPtr path = _seg.Path)
+                        HC_QShow_Camera_Projection(path, out projection);
+                    return projection;
+                }
                 set
                 {
                     // A null or empty projection removes the camera instead of setting it.
@@ -4153,6 +4208,13 @@ namespace QUADATO.Harness.Hoops
 
             public Matrix4 Matrix
             {
+                get
+                {
+                    var m = new float[16];
+                    using (StringPtr path = _seg.Path)
+                        HC_QShow_Texture_Matrix(path, m);
+                    return HMatrix.FromArray(m);
+                }
                 set
                 {
                     // An invalid matrix removes the texture matrix from the segment.
@@ -4172,8 +4234,6 @@ namespace QUADATO.Harness.Hoops
 
             public override string ToString()
             {
-                // Matrix has only a setter in this class; its value and NetMatrix are read through
-                // members that must come from elsewhere.
                 return string.Format("matrix=\"{0}\", netmatrix=\"{1}\"", Matrix, NetMatrix);
             }
 

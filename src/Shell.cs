@@ -32,7 +32,7 @@ namespace QUADATO.Harness.Hoops
         /// Null clears the vertices by passing a zero count; otherwise the whole array replaces
         /// them from index 0.
         /// </summary>
-        public Point3[] VertexArray { set { if (value == null) SetVertexArray(null, 0, 0); else SetVertexArray(value, 0, value.Length); } }
+        public Point3[] VertexArray { get { Int32 pcount, flength; Module1.HC_Show_Shell_Size(_key, out pcount, out flength); return GetVertexArray(0, pcount); } set { if (value == null) SetVertexArray(null, 0, 0); else SetVertexArray(value, 0, value.Length); } }
 
         #endregion Properties
 
@@ -70,10 +70,10 @@ namespace QUADATO.Harness.Hoops
         public Point3 get_Vertex(Int32 index) { return this.GetVertexArray(index, 1)[0]; }
         public void set_Vertex(Int32 index, Point3 point) { Point3[] arr = { point }; SetVertexArray(arr, index, 1); }
         /// <summary>
-        /// The vertex is opened around the colour call, so the colour applies to that one vertex;
-        /// null removes its colour.
+        /// The shell and its vertex are opened around the colour call, so the colour applies to
+        /// that one vertex; null removes its colour.
         /// </summary>
-        public void set_VertexColorString(Int32 index, String color) { Module1.HC_Open_Vertex(index); SetColorString(color); Module1.HC_Close_Vertex(); }
+        public void set_VertexColorString(Int32 index, String color) { Module1.HC_Open_Geometry(_key); Module1.HC_Open_Vertex(index); SetColorString(color); Module1.HC_Close_Vertex(); Module1.HC_Close_Geometry(); }
 
         #endregion Indexed access
         #endregion Vertex color
@@ -113,7 +113,7 @@ namespace QUADATO.Harness.Hoops
         /// <summary>
         /// An invalid normal removes any explicit normal on the vertex instead of setting it.
         /// </summary>
-        public void set_Normal(Int32 index, Vector3 normal) { Module1.HC_Open_Vertex(index); if (normal.IsValid()) Module1.HC_Set_Normal(normal.x, normal.y, normal.z); else Module1.HC_UnSet_Normal(); Module1.HC_Close_Vertex(); }
+        public void set_Normal(Int32 index, Vector3 normal) { Module1.HC_Open_Geometry(_key); Module1.HC_Open_Vertex(index); if (normal.IsValid()) Module1.HC_Set_Normal(normal.x, normal.y, normal.z); else Module1.HC_UnSet_Normal(); Module1.HC_Close_Vertex(); Module1.HC_Close_Geometry(); }
 
         public Vector3[] get_NetNormalArray(Int32 offset, Int32 count) { return GetNetNormalArray(offset, count); }
         public Vector3 get_NetNormal(Int32 index) { return GetNetNormalArray(index, 1)[0]; }
@@ -139,7 +139,7 @@ namespace QUADATO.Harness.Hoops
         /// <summary>
         /// An invalid normal removes the explicit normal on the face instead of setting it.
         /// </summary>
-        public void set_FaceNormal(Int32 index, Vector3 normal) { Module1.HC_Open_Face(index); if (normal.IsValid()) Module1.HC_Set_Normal(normal.x, normal.y, normal.z); else Module1.HC_UnSet_Normal(); Module1.HC_Close_Face(); }
+        public void set_FaceNormal(Int32 index, Vector3 normal) { Module1.HC_Open_Geometry(_key); Module1.HC_Open_Face(index); if (normal.IsValid()) Module1.HC_Set_Normal(normal.x, normal.y, normal.z); else Module1.HC_UnSet_Normal(); Module1.HC_Close_Face(); Module1.HC_Close_Geometry(); }
 
         public Vector3[] NetFaceNormalArray { get { return GetNetFaceNormalArray(0, GetFaceCount()); } }
         public Vector3[] get_NetFaceNormalArray(Int32 offset, Int32 count) { return GetNetFaceNormalArray(offset, count); }
@@ -152,7 +152,7 @@ namespace QUADATO.Harness.Hoops
 
         #region Indexed access
 
-        public void set_FaceColorString(Int32 faceIndex, String color) { Module1.HC_Open_Face(faceIndex); SetColorString(color); Module1.HC_Close_Face(); }
+        public void set_FaceColorString(Int32 faceIndex, String color) { Module1.HC_Open_Geometry(_key); Module1.HC_Open_Face(faceIndex); SetColorString(color); Module1.HC_Close_Face(); Module1.HC_Close_Geometry(); }
 
         #endregion Indexed access
         #endregion Face color
@@ -162,10 +162,10 @@ namespace QUADATO.Harness.Hoops
         #region Indexed access
 
         /// <summary>
-        /// The edge between the two vertex indices is opened, so the colour applies to that edge
-        /// only; null removes it.
+        /// The shell and the edge between the two vertex indices are opened, so the colour applies
+        /// to that edge only; null removes it.
         /// </summary>
-        public void set_EdgeColorString(Int32 edgeFromIndex, Int32 edgeToIndex, String color) { Module1.HC_Open_Edge(edgeFromIndex, edgeToIndex); SetColorString(color); Module1.HC_Close_Edge(); }
+        public void set_EdgeColorString(Int32 edgeFromIndex, Int32 edgeToIndex, String color) { Module1.HC_Open_Geometry(_key); Module1.HC_Open_Edge(edgeFromIndex, edgeToIndex); SetColorString(color); Module1.HC_Close_Edge(); Module1.HC_Close_Geometry(); }
 
         #endregion Indexed access
         #endregion Edge color
@@ -374,8 +374,25 @@ namespace QUADATO.Harness.Hoops
 
         #region Private methods
 
-        // Get the edge count to given shell.
-        private Int32 GetEdgeCount() { return 0; }
+        // Get the number of distinct edges of the shell: each pair of neighbouring vertices of a
+        // face (or hole) counts once, whichever way round and however many faces share it.
+        private Int32 GetEdgeCount()
+        {
+            Int32[] flist = this.GetFaceArray(0, Int32.MaxValue);
+            var edges = new System.Collections.Generic.HashSet<Int64>();
+            for (Int32 i = 0; i < flist.Length; i += Math.Abs(flist[i]) + 1)
+            {
+                Int32 n = Math.Abs(flist[i]);
+                for (Int32 j = 0; j < n; j++)
+                {
+                    Int64 a = flist[i + 1 + j];
+                    Int64 b = flist[i + 1 + (j + 1) % n];
+                    if (a != b)
+                        edges.Add(Math.Min(a, b) << 32 | Math.Max(a, b));
+                }
+            }
+            return edges.Count;
+        }
 
         // Read exactly the given number of bytes from the reader.
         private static Byte[] ReadBytesExact(BinaryReader br, Int32 count)

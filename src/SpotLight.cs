@@ -25,8 +25,8 @@ namespace QUADATO.Harness.Hoops
 
         #region Properties
 
-        public Point3 Position { set { Module1.HC_Move_Light_Position(_key, value.x, value.y, value.z); } }
-        public Point3 Target { set { Module1.HC_Move_Light_Target(_key, value.x, value.y, value.z); } }
+        public Point3 Position { get { Single[] p, t; String o; Module1.HC_Show_Spot_Light(_key, out p, out t, out o); return new Point3(p[0], p[1], p[2]); } set { Module1.HC_Move_Light_Position(_key, value.x, value.y, value.z); } }
+        public Point3 Target { get { Single[] p, t; String o; Module1.HC_Show_Spot_Light(_key, out p, out t, out o); return new Point3(t[0], t[1], t[2]); } set { Module1.HC_Move_Light_Target(_key, value.x, value.y, value.z); } }
 
         #endregion Properties
 

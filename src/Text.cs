@@ -25,7 +25,7 @@ namespace QUADATO.Harness.Hoops
 
         #region Properties
 
-        public Point3 Position { set { Module1.HC_Move_Text(_key, value.x, value.y, value.z); } }
+        public Point3 Position { get { Single x, y, z; String t; Module1.HC_Show_Text(_key, out x, out y, out z, out t); return new Point3(x, y, z); } set { Module1.HC_Move_Text(_key, value.x, value.y, value.z); } }
 
         #endregion Properties
 
