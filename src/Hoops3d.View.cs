@@ -170,11 +170,33 @@ namespace QUADATO.Harness.Hoops
         }
 
         /// <summary>
-        /// Fits the view onto the segment's bounding sphere.
+        /// Fits the view onto the segment's bounding sphere. The sphere is in the coordinates of the
+        /// segment's parent, so it is first carried into those of the camera's segment, through the
+        /// pixels both share.
         /// </summary>
-        private void _Fit(Segment seg)
+        unsafe private void _Fit(Segment seg)
         {
-            _Fit(seg.BoundingSphere);
+            QUADATO.Harness.MathLib.Geometries.Sphere bs = seg.BoundingSphere;
+            Segment parent = seg.Parent;
+            if (!bs.IsValid() || parent == null)
+            {
+                _Fit(bs);
+                return;
+            }
+
+            Segment view = new Segment(Native.HC_KShow_Segment(m_pView));
+            Point3 center = view.PixelToWorld(parent.WorldToPixel(bs.Center));
+
+            // A scaling matrix may stretch the sphere unevenly; the largest stretch keeps it all in.
+            float radius = 0;
+            Point3[] offsets = { new Point3(bs.Radius, 0, 0), new Point3(0, bs.Radius, 0), new Point3(0, 0, bs.Radius) };
+            foreach (Point3 offset in offsets)
+            {
+                Point3 onSphere = view.PixelToWorld(parent.WorldToPixel(bs.Center + offset));
+                radius = Math.Max(radius, new Vector3(center, onSphere).Length());
+            }
+
+            _Fit(new QUADATO.Harness.MathLib.Geometries.Sphere(center, radius));
         }
 
         #endregion

@@ -153,6 +153,8 @@ namespace QUADATO.Harness.Hoops
         public void set_TextureDefinition(string name, string definition)
         {
             // A null or empty definition removes the named local texture instead of defining it.
+            // Local textures belong to the open segment, so this segment is opened around the call.
+            HC_Open_Segment_By_Key(_key);
             if (!string.IsNullOrEmpty(definition))
             {
                 using (StringPtr dptr = definition)
@@ -166,6 +168,7 @@ namespace QUADATO.Harness.Hoops
                 using (StringPtr nptr = name)
                     HC_UnDefine_Local_Texture(nptr);
             }
+            HC_Close_Segment();
         }
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace QUADATO.Harness.Interop
 	 *                                       HC_KShow_View_Geometry returns that include's key
 	 *       overwrite                       HC_KShow_Overwrite_Segment
 	 *       axis                            HC_KShow_View_Axis
-	 *       window space                    HC_KShow_View_Window_Space
+	 *       screen space                    HC_KShow_View_Window_Space
 	 * Its pixel size is 640 x 480.
 	 */
 	public class Native : Module1
@@ -94,7 +94,7 @@ namespace QUADATO.Harness.Interop
 			v.GeometryInclude = inc.Key;
 			v.Overwrite = Db.NewSeg(win, "overwrite").Key;
 			v.Axis = Db.NewSeg(win, "axis").Key;
-			v.WindowSpace = Db.NewSeg(win, "window space").Key;
+			v.WindowSpace = Db.NewSeg(win, "screen space").Key;
 			Views[v.Id] = v;
 			HBaseView* p = (HBaseView*)Marshal.AllocHGlobal(sizeof(HBaseView));
 			p->id = v.Id;

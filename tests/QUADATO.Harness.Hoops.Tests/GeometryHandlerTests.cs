@@ -9,6 +9,8 @@ public class GeometryHandlerTests
 {
     readonly GeometryHandlerImpl handler = new GeometryHandlerImpl();
 
+    static Point3 P(float x, float y, float z) => new Point3(x, y, z);
+
     // Runs the action with a fresh segment open, and returns that segment.
     static Segment InOpenSegment(Action action)
     {
@@ -33,12 +35,12 @@ public class GeometryHandlerTests
         {
             line = handler.CreateLine(1, 2, 3, 4, 5, 6, "2");
             marker = handler.CreateMarker(7, 8, 9);
-            marker2 = handler.InsertMarker(new Point3(1, 1, 1));
+            marker2 = handler.InsertMarker(P(1, 1, 1));
         });
-        Assert.Equal(new Point3(4, 5, 6), new Line(line).End);
+        Assert.Equal(P(4, 5, 6), new Line(line).End);
         Assert.Equal(2.0, seg.LineWeight);
-        Assert.Equal(new Point3(7, 8, 9), new Marker(marker).Position);
-        Assert.Equal(new Point3(1, 1, 1), new Marker(marker2).Position);
+        Assert.Equal(P(7, 8, 9), new Marker(marker).Position);
+        Assert.Equal(P(1, 1, 1), new Marker(marker2).Position);
         Assert.Equal(3, seg.GeometryCount);
     }
 
@@ -46,14 +48,14 @@ public class GeometryHandlerTests
     public void PolylinesArcsAndGrids()
     {
         long polyline = 0, arc = 0, ellipticalArc = 0, radial = 0, quad = 0;
-        var points = new[] { new Point3(0, 0, 0), new Point3(1, 0, 0), new Point3(1, 1, 0) };
+        var points = new[] { P(0, 0, 0), P(1, 0, 0), P(1, 1, 0) };
         InOpenSegment(() =>
         {
             polyline = handler.InsertPolyline(points);
-            arc = handler.InsertArc(new Point3(1, 2, 0), 3, 0, 0.25);
-            ellipticalArc = handler.InsertEllipticalArc(Point3.Zero, new Point3(2, 0, 0), new Point3(0, 1, 0), 0.5, 1);
-            radial = handler.InsertRadialGrid(Point3.Zero, new Point3(1, 0, 0), new Point3(0, 1, 0), 3, 8);
-            quad = handler.InsertRectangularGrid(Point3.Zero, new Point3(1, 0, 0), new Point3(0, 1, 0), 4, 5);
+            arc = handler.InsertArc(P(1, 2, 0), 3, 0, 0.25);
+            ellipticalArc = handler.InsertEllipticalArc(Point3.Zero, P(2, 0, 0), P(0, 1, 0), 0.5, 1);
+            radial = handler.InsertRadialGrid(Point3.Zero, P(1, 0, 0), P(0, 1, 0), 3, 8);
+            quad = handler.InsertRectangularGrid(Point3.Zero, P(1, 0, 0), P(0, 1, 0), 4, 5);
         });
         Assert.Equal(points, new Polyline(polyline).PointArray);
 
@@ -77,10 +79,10 @@ public class GeometryHandlerTests
         long key = 0;
         var runs = new[]
         {
-            new[] { new Point3(0, 0, 0), new Point3(1, 0, 0) },
-            new[] { new Point3(5, 5, 5) },
+            new[] { P(0, 0, 0), P(1, 0, 0) },
+            new[] { P(5, 5, 5) },
             new Point3[0],
-            new[] { new Point3(0, 1, 0), new Point3(1, 1, 0), new Point3(2, 2, 0) },
+            new[] { P(0, 1, 0), P(1, 1, 0), P(2, 2, 0) },
         };
         var arcs = new[] { new ArcVals { Center = Point3.Zero, Radius = 1, Start = 0, End = 0.5 } };
         Segment seg = InOpenSegment(() => key = handler.InsertLWPolyline("lw", runs, arcs));
@@ -122,12 +124,12 @@ public class GeometryHandlerTests
         long annotation = 0, measure = 0;
         Segment seg = InOpenSegment(() =>
         {
-            annotation = handler.InsertAnnotation("note", new Point3(1, 2, 3), new Point3(4, 5, 6), null);
-            measure = handler.InsertMeasure("12 mm", new Point3(0, 1, 0), Point3.Zero, 12f, null, "distance");
+            annotation = handler.InsertAnnotation("note", P(1, 2, 3), P(4, 5, 6), null);
+            measure = handler.InsertMeasure("12 mm", P(0, 1, 0), Point3.Zero, 12f, null, "distance");
         });
         Assert.Equal(seg.KeyId, new Segment(annotation).Parent.KeyId);
         Text note = new Segment(annotation).Geometries.OfType<Text>().Single();
-        Assert.Equal(new Point3(1, 2, 3), note.Position);
+        Assert.Equal(P(1, 2, 3), note.Position);
         Assert.Contains("size=12", new Segment(measure).NetTextFont);
     }
 }

@@ -264,6 +264,8 @@ public class GeometryTests
 			RoundTrip(src, target, chunk);
 			Near(target.VertexArray, Quad);
 			Near(target.get_NormalArray(0, 1)[0], new Vector3(0, 0, 1));
+			Module1.HC_Show_Geometry_LOD_Count(target.KeyId, out int levels);
+			Assert.Equal(1, levels);
 		}
 		var tc = new[,] { { new TCoord(0, 0), new TCoord(1, 0) }, { new TCoord(0, 1), new TCoord(1, 1) } };
 		RoundTrip(seg.InsertMesh(new[,] { { P(0, 0, 0), P(1, 0, 0) }, { P(0, 1, 0), P(1, 1, 1) } }, tc), seg.InsertMesh());

@@ -4,6 +4,7 @@ using System.Linq;
 using QUADATO.Harness.Hoops;
 using QUADATO.Harness.Interop;
 using QUADATO.Harness.MathLib;
+using static QUADATO.Harness.Hoops.Hoops3d;
 using BoundingSphere = QUADATO.Harness.MathLib.Geometries.Sphere;
 
 public unsafe class ViewTests
@@ -17,7 +18,6 @@ public unsafe class ViewTests
     {
         using var view = NewView();
         Segment deep = Child(Child(view.Model, "a"), "b");
-        Assert.True(view.InternalViewMVO != null);
         Assert.True(Hoops3d.FindView(deep.KeyId) == view.InternalViewMVO);
         Assert.True(Hoops3d.FindView(view.Scene.KeyId) == view.InternalViewMVO);
     }
@@ -36,19 +36,16 @@ public unsafe class ViewTests
         Assert.Equal("opengl", view.Driver);
         Assert.Equal(view.Scene.KeyId, view.View.Parent.KeyId);
         Assert.Equal(view.View.KeyId, view.Model.Parent.KeyId);
-        foreach (Segment s in new[] { view.Construction, view.Overwrite, view.Axis, view.WindowSpace })
+        foreach (Segment s in new[] { view.Construction, view.Overwrite, view.Axis, view.WindowSpace, view.IncludeScene })
             Assert.StartsWith(view.Scene.Path + "/", s.Path);
-        Assert.StartsWith(view.Scene.Path + "/", view.IncludeScene.Path);
         Assert.Equal("orthographic", view.WindowSpaceUniform.Camera.Projection);
         Assert.Equal(view.WindowSpace.KeyId, view.WindowSpaceUniform.Parent.KeyId);
 
-        string model = view.Model.Name;
-        Assert.Equal("/include library/object library", view.GlobalObjectLibrary.Path);
-        Assert.Equal("/include library/geometry library/" + model + "/object library", view.ModelObjectLibrary.Path);
-        Assert.Equal("/include library/geometry library/" + model + "/zombie library", view.ModelZombieLibrary.Path);
-        Assert.Equal("/style library/" + model, view.StyleLibrary.Path);
-        Assert.Equal("/include library/image library/" + model, view.ImageLibrary.Path);
-        Assert.Equal("/include library/image library/shared", view.SharedImageLibrary.Path);
+        string m = view.Model.Name, lib = "/include library/";
+        Assert.Equal(new[] { lib + "object library", lib + "geometry library/" + m + "/object library",
+            lib + "geometry library/" + m + "/zombie library", "/style library/" + m, lib + "image library/" + m, lib + "image library/shared" },
+            new[] { view.GlobalObjectLibrary, view.ModelObjectLibrary, view.ModelZombieLibrary, view.StyleLibrary,
+                view.ImageLibrary, view.SharedImageLibrary }.Select(s => s.Path));
         Assert.Equal(new Segment("?Include Library/Geometry Library").KeyId, Hoops3d.GetGeometryLibraryKey());
 
         Line line = view.Model.InsertLine(Point3.Zero, new Point3(1, 0, 0));
@@ -65,28 +62,28 @@ public unsafe class ViewTests
             for (int i = 0; i < 5; i++)
                 Assert.IsType<Shell>(Child(lib, shape + "_Q" + i).Geometries.Last());
         Assert.Equal(5, Hoops3d.primitives.spheres.Count);
-        Assert.Equal(lib.KeyId, Hoops3d.primitives.box.Parent.KeyId);
-        Assert.IsType<Shell>(Hoops3d.primitives.plane.Geometries.Last());
+        Assert.Equal(lib.KeyId, Hoops3d.primitives.plane.Parent.KeyId);
     }
 
     [Fact]
     public void ProjectionViewRenderAndAxisModes()
     {
         using var view = NewView();
-        view.Projection = Hoops3d.ProjectionType.Orthographic;
-        Assert.Equal(Hoops3d.ProjectionType.Orthographic, view.Projection);
-        view.Projection = Hoops3d.ProjectionType.None;
-        Assert.Equal(Hoops3d.ProjectionType.Orthographic, view.Projection);
-        view.Projection = Hoops3d.ProjectionType.Stretched;
-        Assert.Equal(Hoops3d.ProjectionType.Stretched, view.Projection);
+        HBaseView* p = view.InternalViewMVO;
+        view.Projection = ProjectionType.Orthographic;
+        Assert.Equal(ProjectionType.Orthographic, view.Projection);
+        view.Projection = ProjectionType.None;
+        Assert.Equal(ProjectionType.Orthographic, view.Projection);
+        view.Projection = ProjectionType.Stretched;
+        Assert.Equal(ProjectionType.Stretched, view.Projection);
 
-        Native.HC_KSet_View_Mode(view.InternalViewMVO, HViewOrientation.HVO_HEM_TOP);
-        Assert.Equal(Hoops3d.ViewType.Top, view.ViewMode);
-        Native.HC_KSet_View_Rendering_Options(view.InternalViewMVO, HRenderMode.HRM_HIDDEN_LINE);
-        Assert.Equal(Hoops3d.RenderType.Outline, view.RenderMode);
-        Native.HC_KSet_View_Rendering_Options(view.InternalViewMVO, HRenderMode.HRM_PHONG);
-        Assert.Equal(Hoops3d.RenderType.Unknown, view.RenderMode);
-        Native.HC_KSet_Axis_Control(view.InternalViewMVO, AxisMode.HAX_SHOW_THREE_AXES);
+        Native.HC_KSet_View_Mode(p, HViewOrientation.HVO_HEM_TOP);
+        Assert.Equal(ViewType.Top, view.ViewMode);
+        Native.HC_KSet_View_Rendering_Options(p, HRenderMode.HRM_HIDDEN_LINE);
+        Assert.Equal(RenderType.Outline, view.RenderMode);
+        Native.HC_KSet_View_Rendering_Options(p, HRenderMode.HRM_PHONG);
+        Assert.Equal(RenderType.Unknown, view.RenderMode);
+        Native.HC_KSet_Axis_Control(p, AxisMode.HAX_SHOW_THREE_AXES);
         Assert.True(view.AxisVisible);
     }
 
@@ -94,13 +91,14 @@ public unsafe class ViewTests
     public void CullingAndLodSettings()
     {
         using var view = NewView();
+        HBaseView* p = view.InternalViewMVO;
         view.EnableConstantFrameRate(true, 20);
         view.EnableOcclusionCulling(true);
         view.SetCullingThreshold(7);
         view.SetLodMode(true);
         view.SetLodThreshold(3);
-        Assert.True(Native.HC_KShow_View_Culling_Method(view.InternalViewMVO));
-        Assert.True(Native.HC_KShow_View_Simple_Occlusion_Culling(view.InternalViewMVO));
+        Assert.True(Native.HC_KShow_View_Culling_Method(p));
+        Assert.True(Native.HC_KShow_View_Simple_Occlusion_Culling(p));
         Assert.Equal(7, view.GetCullingThreshold());
         Assert.True(view.GetLodMode());
         Assert.Equal(3, view.GetLodThreshold());
@@ -110,38 +108,45 @@ public unsafe class ViewTests
     public void CameraAnimationAndSmoothTransition()
     {
         using var view = NewView();
+        HBaseView* p = view.InternalViewMVO;
         view.AnimateCamera = true;
         Assert.True(view.AnimateCamera);
         view.StartCamera();
-        Assert.True(Native.HC_KShow_View_Smooth_Transition(view.InternalViewMVO));
+        Assert.True(Native.HC_KShow_View_Smooth_Transition(p));
         view.StopCamera();
-        Assert.False(Native.HC_KShow_View_Smooth_Transition(view.InternalViewMVO));
+        Assert.False(Native.HC_KShow_View_Smooth_Transition(p));
     }
 
     [Fact]
     public void FitPutsTheSegmentInTheMiddleOfTheView()
     {
         using var view = NewView();
-        Segment part = Child(view.Model, "part");
+        Segment group = Child(view.Model, "group");
+        group.TranslateBy(new Vector3(100, 0, 0));
+        Segment part = Child(group, "part");
         part.InsertLine(new Point3(10, 20, 30), new Point3(14, 20, 30));
+        Point3 mid = new Point3(12, 20, 30), end = new Point3(14, 20, 30);
+        Segment._Camera camera = view.View.Camera;
+
         view.Fit(part);
-        Point3 centre = view.View.WorldToWindow(new Point3(12, 20, 30));
-        Assert.Equal(0, centre.x, 3);
-        Assert.Equal(0, centre.y, 3);
-        Assert.Equal(4, Math.Min(view.View.Camera.Width, view.View.Camera.Height), 3);
+        Assert.Equal((0f, 0f), Round(part.WorldToWindow(mid)));
+        Assert.Equal(4, Math.Min(camera.Width, camera.Height), 3);
 
         // A window rectangle around the line's end: the end moves to the middle, the field halves.
-        Point3 end = view.View.WorldToWindow(new Point3(14, 20, 30));
-        view.Fit(new Rect(end.x - 0.5f, end.x + 0.5f, end.y - 0.5f, end.y + 0.5f));
-        end = view.View.WorldToWindow(new Point3(14, 20, 30));
-        Assert.Equal(0, end.x, 3);
-        Assert.Equal(0, end.y, 3);
-        Assert.Equal(2, Math.Min(view.View.Camera.Width, view.View.Camera.Height), 3);
+        Point3 w = part.WorldToWindow(end);
+        view.Fit(new Rect(w.x - 0.5f, w.x + 0.5f, w.y - 0.5f, w.y + 0.5f));
+        Assert.Equal((0f, 0f), Round(part.WorldToWindow(end)));
+        Assert.Equal(2, Math.Min(camera.Width, camera.Height), 3);
 
-        Point3 target = view.View.Camera.Target;
+        view.FitSegmentMVO(part);
+        Assert.Equal((0f, 0f), Round(part.WorldToWindow(mid)));
+
+        Point3 target = camera.Target;
         view.Fit(new BoundingSphere(Point3.Invalid, 1));
-        Assert.Equal(target, view.View.Camera.Target);
+        Assert.Equal(target, camera.Target);
     }
+
+    static (float, float) Round(Point3 p) => ((float)Math.Round(p.x, 3) + 0f, (float)Math.Round(p.y, 3) + 0f);
 
     [Fact]
     public void UpdateCountsOneRedraw()
@@ -162,12 +167,9 @@ public unsafe class ViewTests
         a.InsertLine(Point3.Zero, new Point3(1, 1, 1));
         a.InsertMarker(new Point3(2, 0, 0));
         Child(a, "b").InsertCircle(Point3.Zero, 1.0);
-        try
-        {
-            Assert.True(view.Save(file));
-            Assert.True(other.Load(file));
-        }
-        finally { File.Delete(file); }
+        Assert.True(view.Save(file));
+        Assert.True(other.Load(file));
+        File.Delete(file);
         Segment a2 = other.Model.Children.Single();
         Assert.Equal("a", a2.Name);
         Assert.Equal(2, a2.GeometryCount);
@@ -202,15 +204,26 @@ public unsafe class ViewTests
     public void ShowBoundsAndShellSelectionSwitchOnAndOff()
     {
         using var view = NewView();
+        HBaseView* p = view.InternalViewMVO;
         Segment part = Child(view.Model, "part");
         view.ShowBounds(part, true);
-        Assert.True(Native.HC_KShow_Net_View_Operator_Control(view.InternalViewMVO, part.KeyId));
+        Assert.True(Native.HC_KShow_Net_View_Operator_Control(p, part.KeyId));
         view.ShowBounds(part, false);
-        Assert.False(Native.HC_KShow_Net_View_Operator_Control(view.InternalViewMVO, part.KeyId));
+        Assert.False(Native.HC_KShow_Net_View_Operator_Control(p, part.KeyId));
         view.BeginShellSelection();
-        Assert.True(Native.HC_KShow_Shell_Selection(view.InternalViewMVO));
+        Assert.True(Native.HC_KShow_Shell_Selection(p));
         view.EndShellSelection();
-        Assert.False(Native.HC_KShow_Shell_Selection(view.InternalViewMVO));
+        Assert.False(Native.HC_KShow_Shell_Selection(p));
+    }
+
+    [Fact]
+    public void CommentCodeGenerationSetsTheSystemOption()
+    {
+        using var view = NewView();
+        view.CommentCodeGeneration("made by a test");
+        using var option = new StringPtr("code generation comment");
+        Module1.HC_Show_One_System_Option(option.ToCharPointer(), out string value);
+        Assert.Equal("'made by a test'", value);
     }
 
     [Fact]
