@@ -561,23 +561,8 @@ namespace QUADATO.Harness.Hoops
 		/// </summary>
 		public static StringCursor InsertStringCursor()
 		{
-			long textKey = -1;
-			using (var segment = new StringPtr("."))
-			using (var filter = new StringPtr("text"))
-			{
-				Module1.HC_Begin_Contents_Search(segment.ToCharPointer(), filter.ToCharPointer());
-				try
-				{
-					string type;
-					long key;
-					while (Module1.HC_Find_Contents(out type, out key))
-						textKey = key;
-				}
-				finally
-				{
-					Module1.HC_End_Contents_Search();
-				}
-			}
+			var texts = FindContents(".", "text");
+			long textKey = texts.Count > 0 ? texts[texts.Count - 1].Item2 : -1;
 			if (textKey == -1)
 				textKey = InsertText().KeyId;
 			return new StringCursor(Module1.HC_Insert_String_Cursor(textKey, 0, 0));

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using QUADATO.Harness.Interop;
 
 namespace QUADATO.Harness.Hoops
@@ -74,6 +75,33 @@ namespace QUADATO.Harness.Hoops
         public bool IsSegment()
         {
             return KeyType == "segment";
+        }
+
+        /// <summary>
+        /// Returns the type and key of each item that a contents search of the segment finds with
+        /// the filter, in the engine's order; "." is the open segment (or the open LOD).
+        /// </summary>
+        internal static List<Tuple<string, long>> FindContents(string segment, string filter)
+        {
+            // The items are collected first so that no wrapper is built while the search is open.
+            var items = new List<Tuple<string, long>>();
+            using (StringPtr path = segment)
+            using (StringPtr f = filter)
+            {
+                Module1.HC_Begin_Contents_Search(path, f);
+                try
+                {
+                    string type;
+                    long key;
+                    while (Module1.HC_Find_Contents(out type, out key))
+                        items.Add(Tuple.Create(type, key));
+                }
+                finally
+                {
+                    Module1.HC_End_Contents_Search();
+                }
+            }
+            return items;
         }
     }
 }

@@ -33,8 +33,8 @@ namespace QUADATO.Harness.Hoops
             get
             {
                 var children = new List<Segment>();
-                foreach (long key in FindContents("segments"))
-                    children.Add(new Segment(key));
+                foreach (var item in FindContents(Path, "segments"))
+                    children.Add(new Segment(item.Item2));
                 return children;
             }
         }
@@ -47,40 +47,14 @@ namespace QUADATO.Harness.Hoops
             get
             {
                 var geometries = new List<Geometry>();
-                foreach (long key in FindContents("geometry"))
+                foreach (var item in FindContents(Path, "geometry"))
                 {
-                    var geometry = Geometry.FromKey(key);
+                    var geometry = Geometry.FromKey(item.Item2);
                     if (geometry != null)
                         geometries.Add(geometry);
                 }
                 return geometries;
             }
-        }
-
-        /// <summary>
-        /// Returns the keys of this segment's contents that pass the filter.
-        /// </summary>
-        private List<long> FindContents(string filter)
-        {
-            // The keys are collected first so that no wrapper is built while the search is open.
-            var keys = new List<long>();
-            using (StringPtr path = Path)
-            using (StringPtr f = filter)
-            {
-                HC_Begin_Contents_Search(path, f);
-                try
-                {
-                    string type;
-                    long key;
-                    while (HC_Find_Contents(out type, out key))
-                        keys.Add(key);
-                }
-                finally
-                {
-                    HC_End_Contents_Search();
-                }
-            }
-            return keys;
         }
 
         /// <summary>

@@ -273,29 +273,14 @@ namespace QUADATO.Harness.Hoops
         // The geometry of one LOD level, as (type, key) in insertion order.
         private List<Tuple<String, Int64>> GetLOD(Int32 level)
         {
-            var entries = new List<Tuple<String, Int64>>();
+            List<Tuple<String, Int64>> entries;
             Module1.HC_Open_Geometry(_key);
             try
             {
                 Module1.HC_Open_LOD(level);
                 try
                 {
-                    using (StringPtr segment = new StringPtr("."))
-                    using (StringPtr filter = new StringPtr("geometry"))
-                    {
-                        Module1.HC_Begin_Contents_Search(segment.ToCharPointer(), filter.ToCharPointer());
-                        try
-                        {
-                            String type;
-                            Int64 key;
-                            while (Module1.HC_Find_Contents(out type, out key))
-                                entries.Add(Tuple.Create(type, key));
-                        }
-                        finally
-                        {
-                            Module1.HC_End_Contents_Search();
-                        }
-                    }
+                    entries = FindContents(".", "geometry");
                 }
                 finally
                 {

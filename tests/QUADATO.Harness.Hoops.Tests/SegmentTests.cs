@@ -122,6 +122,18 @@ public class SegmentTests
             Module1.HC_QShow_Window(path, out float left, out float right, out _, out _);
             Assert.Equal((-1f, 0f), (left, right));
         }
+
+        // A texture definition belongs to this segment, whatever segment is open.
+        child.set_TextureDefinition("wood", "source=grain");
+        using (StringPtr path = child.Path)
+        using (StringPtr name = "wood")
+        {
+            Module1.HC_QShow_Local_Texture(path, name, out string definition);
+            Assert.Equal("source=grain", definition);
+            child.set_TextureDefinition("wood", null);
+            Module1.HC_QShow_Local_Texture(path, name, out definition);
+            Assert.Null(definition);
+        }
     }
 
     [Fact]
