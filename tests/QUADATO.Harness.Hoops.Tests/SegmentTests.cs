@@ -193,6 +193,10 @@ public class SegmentTests
         Near(world.x, onPlane.x);
         Near(world.y, onPlane.y);
         Near(0, onPlane.z);
+
+        Point3 onRay = root.PixelToWorld(pixel, new Ray(new Point3(0, 0.25f, 0), new Vector3(1, 0, 0)));
+        Near(world.x, onRay.x);
+        Near(world.y, onRay.y);
     }
 
     [Fact]
