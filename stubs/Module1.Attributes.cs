@@ -307,20 +307,6 @@ namespace QUADATO.Harness.Interop
 			else e.Geom.ENormals.Remove(EdgeId(e.A, e.B));
 		}
 
-		/// <summary>The explicit normal of the open vertex, face or edge; NaN when unset.</summary>
-		public static void HC_Show_Normal(out float x, out float y, out float z)
-		{
-			Frame e = OpenElement;
-			if (e == null) throw new InvalidOperationException("HC_Show_Normal: no vertex, face or edge is open");
-			float[] n = null;
-			if (e.Kind == FrameKind.Vertex) e.Geom.VNormals.TryGetValue(e.A, out n);
-			else if (e.Kind == FrameKind.Face) e.Geom.FNormals.TryGetValue(e.A, out n);
-			else e.Geom.ENormals.TryGetValue(EdgeId(e.A, e.B), out n);
-			x = n == null ? float.NaN : n[0];
-			y = n == null ? float.NaN : n[1];
-			z = n == null ? float.NaN : n[2];
-		}
-
 		public static void HC_Set_Visibility(CharPointer list) { SetAttr(Db.Current, "visibility", Db.Str(list)); }
 		public static void HC_UnSet_Visibility() { Db.Current.Attrs.Remove("visibility"); }
 		public static void HC_Set_Rendering_Options(CharPointer list) { SetAttr(Db.Current, "rendering options", Db.Str(list)); }

@@ -296,7 +296,6 @@ namespace QUADATO.Harness.Interop
 			return m;
 		}
 
-		public static void HC_QShow_Net_Modelling_Matrix(CharPointer segment, float[] matrix) { Out16(NetMatrix(Db.Existing(segment)), matrix); }
 
 		#endregion
 

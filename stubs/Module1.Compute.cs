@@ -366,7 +366,7 @@ namespace QUADATO.Harness.Interop
 
 		private sealed class Hit
 		{
-			public long Key, Owner;
+			public long Owner;
 			public float Distance;
 		}
 
@@ -398,7 +398,7 @@ namespace QUADATO.Harness.Interop
 					z0 = Math.Min(z0, w[2]);
 				}
 				if (x >= x0 - mx && x <= x1 + mx && y >= y0 - my && y <= y1 + my)
-					Hits.Add(new Hit { Key = g.Key, Owner = g.Owner == null ? -1 : g.Owner.Key, Distance = z0 });
+					Hits.Add(new Hit { Owner = g.Owner == null ? -1 : g.Owner.Key, Distance = z0 });
 			});
 			Hits.Sort((a, b) => a.Distance.CompareTo(b.Distance));
 			return Hits.Count;
@@ -408,13 +408,6 @@ namespace QUADATO.Harness.Interop
 		{
 			if (index < 0 || index >= Hits.Count) throw new ArgumentOutOfRangeException("index");
 			return Hits[index];
-		}
-
-		public static void HC_Show_Selection_Element(int index, out long key, out float distance)
-		{
-			Hit h = HitAt(index);
-			key = h.Key;
-			distance = h.Distance;
 		}
 
 		public static void HC_Show_Selection_Owner(int index, out long segmentKey) { segmentKey = HitAt(index).Owner; }

@@ -383,15 +383,6 @@ namespace QUADATO.Harness.Interop
 			if (!capping.IsNull) g.S = Cap(capping.Value);
 		}
 
-		public static void HC_Show_Sphere(long key, out float[] center, out float radius, out float[] axis, out float[] ortho)
-		{
-			Geom g = Db.GetGeom(key, "sphere");
-			center = (float[])g.P.Clone();
-			radius = g.R;
-			axis = Db.Take(g.Q, 0, 3);
-			ortho = Db.Take(g.Q, 3, 3);
-		}
-
 		public static void HC_Show_Text(long key, out float x, out float y, out float z, out string text)
 		{
 			Geom g = Db.GetGeom(key, "text");

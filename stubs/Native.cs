@@ -116,13 +116,6 @@ namespace QUADATO.Harness.Interop
 			Marshal.FreeHGlobal((IntPtr)view);
 		}
 
-		public static unsafe void HC_KGet_View_Pixel_Size(HBaseView* view, out int width, out int height)
-		{
-			View v = Get(view);
-			width = v.Width;
-			height = v.Height;
-		}
-
 		/// <summary>Points the view's camera at the bounding sphere of the segment (in world space) and widens the field to hold it.</summary>
 		public static unsafe void HC_KFit_Segment_MVO(HBaseView* view, long key)
 		{

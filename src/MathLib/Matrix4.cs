@@ -21,17 +21,6 @@ namespace QUADATO.Harness.MathLib
         private Elements _m;
 
         /// <summary>
-        /// The identity matrix.
-        /// </summary>
-        public static readonly Matrix4 Identity = new Matrix4(new float[]
-        {
-            1, 0, 0, 0,
-            0, 1, 0, 0,
-            0, 0, 1, 0,
-            0, 0, 0, 1
-        });
-
-        /// <summary>
         /// A matrix of NaNs, used where no matrix exists.
         /// </summary>
         public static readonly Matrix4 Invalid = CreateInvalid();
