@@ -63,6 +63,14 @@ public unsafe class ViewTests
                 Assert.IsType<Shell>(Child(lib, shape + "_Q" + i).Geometries.Last());
         Assert.Equal(5, Hoops3d.primitives.spheres.Count);
         Assert.Equal(lib.KeyId, Hoops3d.primitives.plane.Parent.KeyId);
+
+        // Every solid is closed: vertices - edges + faces = 2.
+        Primitives p = Hoops3d.primitives;
+        foreach (Segment solid in new[] { p.box, p.boxC }.Concat(p.cones).Concat(p.cylinders).Concat(p.hemispheres).Concat(p.spheres).Concat(p.barrels))
+        {
+            var shell = (Shell)solid.Geometries.Last();
+            Assert.Equal(2, shell.VertexArray.Length - shell.EdgeCount + shell.FaceCount);
+        }
     }
 
     [Fact]
