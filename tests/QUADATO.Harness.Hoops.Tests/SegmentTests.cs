@@ -162,6 +162,45 @@ public class SegmentTests
     }
 
     [Fact]
+    public void CameraMovesAndTransformsCompose()
+    {
+        var root = NewRoot();
+        var camera = root.Camera;
+        camera.Position = new Point3(0, 0, -5);
+        camera.Target = Point3.Zero;
+        camera.Up = new Vector3(0, 1, 0);
+        camera.Zoom(2);
+        Near(1, camera.Width);
+        camera.Dolly(0, 0, 1);
+        Near(-4, camera.Position.z);
+        Near(1, camera.Target.z);
+        camera.Orbit(90, 0);
+        Near(5, new Vector3(camera.Target, camera.Position).Length());
+        Near(camera.Target.z, camera.Position.z);
+        camera.Roll(90);
+        Near(0, camera.Up.y);
+        Point3 eye = camera.Position;
+        camera.Pan(180, 0);
+        Assert.Equal(eye, camera.Position);
+        Near(5, new Vector3(camera.Target, camera.Position).Length());
+
+        root.InsertLine(new Point3(0, 0, 0), new Point3(1, 0, 0));
+        root.ScaleBy(new Vector3(2, 2, 2));
+        root.RotateBy(new Vector3(0, 0, 90));
+        Box box = root.BoundingBox;
+        Near(2, box.Max.y - box.Min.y);
+        Near(0, box.Max.x - box.Min.x);
+        root.TransformBy(HMatrix.FromArray(new float[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 5, 0, 0, 1 }));
+        Near(5, root.BoundingBox.Min.x);
+        root.Matrix = Matrix4.Invalid;
+        Near(1, root.BoundingBox.Max.x);
+
+        // The text path finds the segment by its key name.
+        root.TextPath = new Vector3(1, 0, 0);
+        root.TextPath = Vector3.Invalid;
+    }
+
+    [Fact]
     public void BoundsFollowTheSegmentsOwnTransform()
     {
         var root = NewRoot();
