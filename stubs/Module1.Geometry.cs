@@ -274,16 +274,21 @@ namespace QUADATO.Harness.Interop
 			return Add(new Geom { Type = "spot light", P = Db.Need(position, 3, "position"), Q = Db.Need(target, 3, "target"), S = Db.Str(options) ?? "" });
 		}
 
-		/// <summary>Into the named segment: a closed polyline of 5 points at z=0 (fill 0) or a polygon of 4 points.</summary>
+		/// <summary>Into the named segment: the outline, a closed polyline of 5 points at z=0, whose key is returned; fill != 0 puts a polygon of the 4 corners under it.</summary>
 		public static long HC_Insert_Rectangle(CharPointer segment, float left, float top, float right, float bottom, int fill, bool b)
 		{
 			Seg s = Db.Resolve(Db.Str(segment), true);
 			float[] corners = { left, bottom, 0, right, bottom, 0, right, top, 0, left, top, 0 };
-			Geom g = fill != 0 ? new Geom { Type = "polygon", P = corners } : new Geom { Type = "polyline", P = Join(corners, new[] { left, bottom, 0f }) };
-			g.Key = Db.NewKey();
-			g.Owner = s;
-			Db.Items[g.Key] = g;
-			s.Children.Add(g);
+			Geom g = null;
+			foreach (Geom part in fill != 0 ? new[] { new Geom { Type = "polygon", P = corners }, new Geom { Type = "polyline", P = Join(corners, new[] { left, bottom, 0f }) } }
+				: new[] { new Geom { Type = "polyline", P = Join(corners, new[] { left, bottom, 0f }) } })
+			{
+				g = part;
+				g.Key = Db.NewKey();
+				g.Owner = s;
+				Db.Items[g.Key] = g;
+				s.Children.Add(g);
+			}
 			return g.Key;
 		}
 

@@ -141,6 +141,9 @@ public class GeometryTests
 		var cone = seg.InsertCone(P(0, 0, 5), 1f, 2f);
 		Assert.True(cone.FaceCount > 0);
 		Assert.True(cone.VertexArray.All(p => p.z >= 5f - 1e-3f && p.z <= 7f + 1e-3f));
+		var outline = seg.InsertRectangle(new Rect(0, 2, 0, 1), true);
+		Assert.Equal(5, outline.PointArray.Length);
+		Near(outline.PointArray[2], P(2, 1, 0));
 		string[] types = { "line", "marker", "polyline", "polygon", "circle", "circular arc", "circular chord", "circular wedge", "ellipse", "elliptical arc", "cylinder", "polycylinder", "sphere", "shell", "mesh", "grid", "image", "text", "string cursor", "nurbs curve", "nurbs surface", "cutting plane", "cutting section", "distant light", "local light", "spot light" };
 		var kinds = NewSeg();
 		foreach (var t in types)
