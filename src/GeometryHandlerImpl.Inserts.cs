@@ -7,7 +7,7 @@ namespace QUADATO.Harness.Hoops
     public partial class GeometryHandlerImpl
     {
         /**
-         * Create a polyline in an open HOOPS segment
+         * Create a polyline in the open segment
          * @param points Points of the polyline, in order
          * @return The new key of the polyline
          */
@@ -17,7 +17,7 @@ namespace QUADATO.Harness.Hoops
         }
 
         /**
-         * Create an elliptical arc in an open HOOPS segment
+         * Create an elliptical arc in the open segment
          * @param center Centre of the ellipse
          * @param major End point of the major axis
          * @param minor End point of the minor axis
@@ -31,7 +31,7 @@ namespace QUADATO.Harness.Hoops
         }
 
         /**
-         * Create a grid in an open HOOPS segment
+         * Create a grid in the open segment
          * @param type "quadrilateral" or "radial"
          * @param origin Origin of the grid
          * @param ref1 First reference point
@@ -49,7 +49,7 @@ namespace QUADATO.Harness.Hoops
         }
 
         /**
-         * Create a measure annotation in an open HOOPS segment
+         * Create a measure annotation in the open segment
          * @param text Text of the annotation
          * @param position Where the text stands
          * @param target Point the annotation line leads to

@@ -77,7 +77,7 @@ namespace QUADATO.Harness.Hoops
 			{
 				if (font != null)
 				{
-					using (var fontString = new StringPtr(font.ToHoops()))
+					using (var fontString = new StringPtr(font.ToOptionString()))
 						Module1.HC_QSet_Text_Font(path.ToCharPointer(), fontString.ToCharPointer());
 				}
 				string colors = null;
@@ -128,7 +128,7 @@ namespace QUADATO.Harness.Hoops
 		{
 			if (color == null)
 				return colors;
-			string item = type + "=" + color.ToHoops();
+			string item = type + "=" + color.ToOptionString();
 			return colors == null ? item : colors + ", " + item;
 		}
 

@@ -29,12 +29,11 @@ namespace QUADATO.Harness.Hoops
 		public int PointCount { get { return GetPointCount(); } }
 
 		/// <summary>
-		/// Subclasses must override; the base returns 0.
+		/// The base counts the points of GetPointArray(); subclasses with a fixed count override it.
 		/// </summary>
 		protected virtual int GetPointCount()
 		{
-			Debug.Assert(false);
-			return 0;
+			return GetPointArray().Length;
 		}
 
 		public override Point3[] GetVertexBuffer()

@@ -155,20 +155,26 @@ namespace QUADATO.Harness.Hoops
             // A null or empty definition removes the named local texture instead of defining it.
             // Local textures belong to the open segment, so this segment is opened around the call.
             HC_Open_Segment_By_Key(_key);
-            if (!string.IsNullOrEmpty(definition))
+            try
             {
-                using (StringPtr dptr = definition)
+                if (!string.IsNullOrEmpty(definition))
+                {
+                    using (StringPtr dptr = definition)
+                    {
+                        using (StringPtr nptr = name)
+                            HC_Define_Local_Texture(nptr, dptr);
+                    }
+                }
+                else
                 {
                     using (StringPtr nptr = name)
-                        HC_Define_Local_Texture(nptr, dptr);
+                        HC_UnDefine_Local_Texture(nptr);
                 }
             }
-            else
+            finally
             {
-                using (StringPtr nptr = name)
-                    HC_UnDefine_Local_Texture(nptr);
+                HC_Close_Segment();
             }
-            HC_Close_Segment();
         }
 
         /// <summary>

@@ -414,20 +414,6 @@ namespace QUADATO.Harness.Interop
 			return f;
 		}
 
-		/// <summary>The innermost open geometry (under an open vertex, face or edge too).</summary>
-		internal static Geom OpenGeometry
-		{
-			get
-			{
-				for (int i = Stack.Count - 1; i >= 0; i--)
-				{
-					if (Stack[i].Kind == FrameKind.Geometry) return Stack[i].Geom;
-					if (Stack[i].Kind == FrameKind.Segment || Stack[i].Kind == FrameKind.Lod) return null;
-				}
-				return null;
-			}
-		}
-
 		/// <summary>Adds a new geometry to the open LOD when one is open, else to the open segment.</summary>
 		internal static Geom Insert(Geom g)
 		{
@@ -491,8 +477,6 @@ namespace QUADATO.Harness.Interop
 		}
 
 		// ---- small numeric helpers ----
-
-		internal static float[] Vec(float x, float y, float z) { return new[] { x, y, z }; }
 
 		internal static float[] Take(float[] a, int offset, int count)
 		{

@@ -52,39 +52,56 @@ namespace QUADATO.Harness.Interop
 			return -1;
 		}
 
-		/// <summary>Parses "k=v, w" into items: "k=v" keyed by k, "no k" keyed by k (value off), others the whole-value item.</summary>
-		internal static List<Opt> ParseOptions(string value)
+		/// <summary>Attributes that hold one whole value, not a list of options.</summary>
+		private static readonly HashSet<string> WholeValued = new HashSet<string>
+		{
+			"line pattern", "edge pattern", "face pattern", "line weight", "edge weight", "handedness",
+			"text alignment", "text spacing", "marker size", "marker symbol", "window pattern"
+		};
+
+		/// <summary>
+		/// Parses "k=v, w" into items: "k=v" keyed by k, "no k" and a bare "k" keyed by k. A whole-valued
+		/// attribute's value, and a colour of the "color" attribute (a bare item or "R=1 G=0 B=0"), are the whole-value item "".
+		/// </summary>
+		internal static List<Opt> ParseOptions(string value, string name = null)
 		{
 			List<Opt> r = new List<Opt>();
+			if (name != null && WholeValued.Contains(name))
+			{
+				if (value.Trim().Length > 0) r.Add(new Opt { Key = "", Text = value.Trim() });
+				return r;
+			}
 			foreach (string item in SplitTop(value, ','))
 			{
 				int eq = TopEquals(item);
 				string key;
-				if (eq >= 0) key = OptKey(item.Substring(0, eq));
+				if (name == "color" && (eq < 0 || ParseColor(item) != null)) key = "";
+				else if (eq >= 0) key = OptKey(item.Substring(0, eq));
 				else if (item.StartsWith("no ", StringComparison.OrdinalIgnoreCase)) key = OptKey(item.Substring(3));
-				else key = "";
+				else key = OptKey(item);
 				r.Add(new Opt { Key = key, Text = item });
 			}
 			return r;
 		}
 
-		/// <summary>The value of an item: the text after '=', "off" for "no k", else the whole text.</summary>
+		/// <summary>The value of an item: the whole text of a whole-value item, the text after '=', "off" for "no k", else "on".</summary>
 		internal static string OptValue(Opt o)
 		{
+			if (o.Key.Length == 0) return o.Text;
 			int eq = TopEquals(o.Text);
 			if (eq >= 0) return o.Text.Substring(eq + 1).Trim();
-			if (o.Key.Length > 0) return "off";
-			return o.Text;
+			return o.Text.StartsWith("no ", StringComparison.OrdinalIgnoreCase) ? "off" : "on";
 		}
 
-		/// <summary>Merges a value into a stored attribute; a null value unsets it.</summary>
+		/// <summary>Merges a value into a stored attribute; a whole-value item replaces all before it; a null value unsets it.</summary>
 		internal static void SetAttr(Seg s, string name, string value)
 		{
 			if (value == null) { s.Attrs.Remove(name); return; }
 			List<Opt> items;
 			if (!s.Attrs.TryGetValue(name, out items)) items = new List<Opt>();
-			foreach (Opt o in ParseOptions(value))
+			foreach (Opt o in ParseOptions(value, name))
 			{
+				if (o.Key.Length == 0) items.Clear();
 				int i = items.FindIndex(x => x.Key == o.Key);
 				if (i >= 0) items[i] = o; else items.Add(o);
 			}

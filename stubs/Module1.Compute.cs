@@ -604,7 +604,7 @@ namespace QUADATO.Harness.Interop
 					break;
 				}
 				case "nurbs surface":
-					Grid(pts, faces, (i, j) => PointAt(g, i * g.N2 + j), g.N1, g.N2);
+					Grid(pts, faces, (i, j) => PointAt(g, j * g.N1 + i), g.N1, g.N2);
 					break;
 				default:
 					throw new InvalidOperationException("a " + g.Type + " has no surface to make a shell of");

@@ -334,7 +334,6 @@ namespace QUADATO.Harness.Interop
 
 		public static void HC_Show_Ellipse(long key, out float[] points) { points = (float[])Db.GetGeom(key, "ellipse").P.Clone(); }
 		public static void HC_Edit_Ellipse(long key, float[] points) { Db.GetGeom(key, "ellipse").P = Db.Need(points, 9, "points"); }
-		public static void HC_Show_Elliptical_Arc(long key, out float[] points) { points = (float[])Db.GetGeom(key, "elliptical arc").P.Clone(); }
 
 		public static void HC_Show_Elliptical_Arc(long key, out float[] points, out float start, out float end)
 		{

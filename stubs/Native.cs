@@ -11,7 +11,7 @@ namespace QUADATO.Harness.Interop
 	 * A view made by HC_KCreate_View(window, driver) has these segments:
 	 *   /driver/<driver>/window<N>          HC_KShow_View_Window_Segment
 	 *       view                            HC_KShow_Segment: holds the view's camera
-	 *           model                       HC_KShow_Views_Model
+	 *           model<id>                   HC_KShow_Views_Model (named after the view's id)
 	 *           construction                HC_KShow_View_Construction
 	 *           scene                       holds an include of "?Include Library/Geometry Library";
 	 *                                       HC_KShow_View_Geometry returns that include's key
@@ -65,8 +65,6 @@ namespace QUADATO.Harness.Interop
 			return v;
 		}
 
-		private static string PathOfKey(long key) { return Db.PathOf(Db.GetSeg(key)); }
-
 		#region Views
 
 		/// <summary>Makes a view and its segments (see the layout above); a null driver is "opengl".</summary>
@@ -80,10 +78,11 @@ namespace QUADATO.Harness.Interop
 			Seg win = Db.NewSeg(drv, "window" + n);
 			Seg viewSeg = Db.NewSeg(win, "view");
 			viewSeg.Camera = new Camera();
+			int id = _nextView++;
 			View v = new View
 			{
-				Id = _nextView++, Driver = d, DriverText = Marshal.StringToHGlobalAnsi(d), Window = win.Key, ViewSeg = viewSeg.Key,
-				Model = Db.NewSeg(viewSeg, "model").Key, Construction = Db.NewSeg(viewSeg, "construction").Key
+				Id = id, Driver = d, DriverText = Marshal.StringToHGlobalAnsi(d), Window = win.Key, ViewSeg = viewSeg.Key,
+				Model = Db.NewSeg(viewSeg, "model" + id).Key, Construction = Db.NewSeg(viewSeg, "construction").Key
 			};
 			Seg scene = Db.NewSeg(viewSeg, "scene");
 			v.Scene = scene.Key;

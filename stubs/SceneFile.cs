@@ -216,7 +216,7 @@ namespace QUADATO.Harness.Interop
 					case "end":
 						if (terminator != "end") throw new InvalidDataException("unexpected end");
 						return;
-					case "attr": s.Attrs[Unesc(f[1])] = Module1.ParseOptions(Unesc(f[2])); break;
+					case "attr": s.Attrs[Unesc(f[1])] = Module1.ParseOptions(Unesc(f[2]), Unesc(f[1])); break;
 					case "userdata": s.UserData[I(f[1])] = Convert.FromBase64String(f[2]); break;
 					case "texture": s.Textures[Unesc(f[1])] = Unesc(f[2]); break;
 					case "linestyle": s.LineStyles[Unesc(f[1])] = Unesc(f[2]); break;

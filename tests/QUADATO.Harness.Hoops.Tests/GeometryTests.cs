@@ -52,7 +52,7 @@ public class GeometryTests
 		var pl = seg.InsertPolyline(new[] { P(0, 0, 0), P(1, 0, 0), P(1, 1, 0) });
 		Near(pl.PointArray[2], P(1, 1, 0));
 		pl.PointArray = Quad;
-		Assert.Equal(4, pl.PointArray.Length);
+		Assert.Equal(4, pl.PointCount);
 		var pg = seg.InsertPolygon(Quad);
 		pg.PointArray = Quad.Take(3).ToArray();
 		Near(pg.PointArray, Quad.Take(3).ToArray());
@@ -205,6 +205,9 @@ public class GeometryTests
 		Near(copy.GetVertexBuffer()[3], P(1, 1, 1));
 		var shell = seg.InsertShell(seg.InsertSphere(), "");
 		Assert.True(shell.FaceCount > 0);
+		// The NURBS net is given u fastest: face 0 is the unit cell at the origin.
+		var sheet = seg.InsertShell(seg.InsertNurbsSurface(1, 1, new[,] { { P(0, 0, 0), P(0, 1, 0) }, { P(1, 0, 0), P(1, 1, 0) }, { P(2, 0, 0), P(2, 1, 0) } }, null, null, null), "");
+		Near(sheet.get_FaceArray(1, 4).Select(i => sheet.VertexArray[i]).ToArray(), new[] { P(0, 0, 0), P(1, 0, 0), P(1, 1, 0), P(0, 1, 0) });
 		var lod = (Shell)shell.InsertLOD(1, "shell");
 		Assert.Equal(0, lod.FaceCount);
 		var normals = NewSeg();

@@ -77,6 +77,9 @@ public class SegmentTests
         root.Color = "faces=(diffuse=red, transmission=(R = 0.5 G = 0.5 B = 0.5))";
         Assert.Equal(new FlexColor(1, 0, 0), root.FaceDiffuseColor);
         Assert.Equal(new FlexColor(0.5f, 0.5f, 0.5f), root.FaceTransmissionColor);
+        root.Color = "R=1.0 G=1.0 B=1.0";
+        Assert.Equal("R=1.0 G=1.0 B=1.0", root.Color);
+        Assert.Equal(new FlexColor(1, 1, 1), root.FaceColor);
 
         root.LineWeight = 2;
         Assert.Equal(2, root.LineWeight);
@@ -84,6 +87,9 @@ public class SegmentTests
         root.VariableLineWeight = "3 pixels";
         Assert.Equal(3, root.LineWeight);
 
+        root.Visibility = "faces, edges";
+        root.Visibility = "edges";
+        Assert.Equal("faces, edges", root.Visibility);
         root.set_VisibilityOption("faces", "off");
         Assert.Equal("off", root.get_VisibilityOption("faces"));
         Assert.Equal("off", child["faces"]);
@@ -134,6 +140,12 @@ public class SegmentTests
             Module1.HC_QShow_Local_Texture(path, name, out definition);
             Assert.Null(definition);
         }
+        // A refused definition leaves no segment open.
+        root.Open();
+        Assert.ThrowsAny<ArgumentException>(() => child.set_TextureDefinition("", "source=grain"));
+        new NodeHandlerImpl().CreateInOpenSegment("after");
+        root.Close();
+        Assert.Empty(child.Children);
     }
 
     [Fact]

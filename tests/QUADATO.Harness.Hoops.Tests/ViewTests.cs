@@ -46,6 +46,8 @@ public unsafe class ViewTests
             lib + "geometry library/" + m + "/zombie library", "/style library/" + m, lib + "image library/" + m, lib + "image library/shared" },
             new[] { view.GlobalObjectLibrary, view.ModelObjectLibrary, view.ModelZombieLibrary, view.StyleLibrary,
                 view.ImageLibrary, view.SharedImageLibrary }.Select(s => s.Path));
+        using (var other = NewView())
+            Assert.NotEqual(view.StyleLibrary.Path, other.StyleLibrary.Path);
         Assert.Equal(new Segment("?Include Library/Geometry Library").KeyId, Hoops3d.GetGeometryLibraryKey());
 
         Line line = view.Model.InsertLine(Point3.Zero, new Point3(1, 0, 0));

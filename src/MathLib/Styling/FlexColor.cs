@@ -25,7 +25,7 @@ namespace QUADATO.Harness.MathLib.Styling
         /// <summary>
         /// The colour in the engine's form, e.g. "R=1 G=0.5 B=0".
         /// </summary>
-        public string ToHoops()
+        public string ToOptionString()
         {
             return string.Format(CultureInfo.InvariantCulture, "R={0} G={1} B={2}", R, G, B);
         }
@@ -47,7 +47,7 @@ namespace QUADATO.Harness.MathLib.Styling
 
         public override string ToString()
         {
-            return ToHoops();
+            return ToOptionString();
         }
     }
 }

@@ -26,14 +26,14 @@ namespace QUADATO.Harness.MathLib.Styling
         /// <summary>
         /// The font in the engine's form, e.g. "name=arial, size=10 pt".
         /// </summary>
-        public string ToHoops()
+        public string ToOptionString()
         {
             return string.Format(CultureInfo.InvariantCulture, "name={0}, size={1} pt", Name, Size);
         }
 
         public override string ToString()
         {
-            return ToHoops();
+            return ToOptionString();
         }
     }
 }
