@@ -61,7 +61,7 @@ namespace QUADATO.Harness.Interop
 
 		/// <summary>
 		/// Parses "k=v, w" into items: "k=v" keyed by k, "no k" and a bare "k" keyed by k. A whole-valued
-		/// attribute's value, and a colour of the "color" attribute (a bare item or "R=1 G=0 B=0"), are the whole-value item "".
+		/// attribute's value, a bare "on" or "off", and a colour of the "color" attribute (a bare item or "R=1 G=0 B=0"), are the whole-value item "".
 		/// </summary>
 		internal static List<Opt> ParseOptions(string value, string name = null)
 		{
@@ -75,7 +75,7 @@ namespace QUADATO.Harness.Interop
 			{
 				int eq = TopEquals(item);
 				string key;
-				if (name == "color" && (eq < 0 || ParseColor(item) != null)) key = "";
+				if (name == "color" && (eq < 0 || ParseColor(item) != null) || OptKey(item) == "on" || OptKey(item) == "off") key = "";
 				else if (eq >= 0) key = OptKey(item.Substring(0, eq));
 				else if (item.StartsWith("no ", StringComparison.OrdinalIgnoreCase)) key = OptKey(item.Substring(3));
 				else key = OptKey(item);

@@ -207,6 +207,8 @@ public unsafe class ViewTests
         Assert.Equal(new[] { "near", "far" }, picked.Select(s => s.segment.Name));
         Assert.False(view.IsSelectionCubeSegment(picked[0]));
         Assert.Empty(view.ComputeSelection(view.Model, new Point2(-0.9f, -0.9f)));
+        near.Visibility = "off";
+        Assert.Equal(new[] { "far" }, view.ComputeSelection(view.Model, new Point2(0, 0)).Select(s => s.segment.Name));
         view.ClearCubeHighlight();
     }
 
