@@ -30,9 +30,9 @@ namespace QUADATO.Harness.Hoops
 
         /// <summary>
         /// Null clears the vertices by passing a zero count; otherwise the whole array replaces
-        /// them from index 0.
+        /// them from index 0, and the points past its end are removed.
         /// </summary>
-        public Point3[] VertexArray { get { Int32 pcount, flength; Module1.HC_Show_Shell_Size(_key, out pcount, out flength); return GetVertexArray(0, pcount); } set { if (value == null) SetVertexArray(null, 0, 0); else SetVertexArray(value, 0, value.Length); } }
+        public Point3[] VertexArray { get { Int32 pcount, flength; Module1.HC_Show_Shell_Size(_key, out pcount, out flength); return GetVertexArray(0, pcount); } set { if (value == null) SetVertexArray(null, 0, 0); else { SetVertexArray(null, value.Length, 0); SetVertexArray(value, 0, value.Length); } } }
 
         #endregion Properties
 

@@ -183,6 +183,8 @@ public class GeometryTests
 		Assert.Equal("green", ElementColor(shell, () => Module1.HC_Open_Edge(0, 1), Module1.HC_Close_Edge));
 		shell.set_VertexColorString(0, null);
 		Assert.Null(ElementColor(shell, () => Module1.HC_Open_Vertex(0), Module1.HC_Close_Vertex));
+		shell.VertexArray = Quad.Take(3).ToArray(); // a shorter array replaces the whole list
+		Near(shell.VertexArray, Quad.Take(3).ToArray());
 	}
 
 	static string ElementColor(Shell shell, Action open, Action close)
