@@ -39,9 +39,9 @@ namespace QUADATO.Harness.Hoops
         {
             // The weight is set on the open segment, not on the line alone, so every later line in
             // that segment uses it as well.
-            using (var wdth = new StringPtr(width)) 
+            using (var widthNative = new StringPtr(width)) 
             {
-                Module1.HC_Set_Variable_Line_Weight(wdth.ToCharPointer());
+                Module1.HC_Set_Variable_Line_Weight(widthNative.ToCharPointer());
             }
             return Module1.HC_Insert_Line(x1, y1, z1, x2, y2, z2);
         }
@@ -66,10 +66,10 @@ namespace QUADATO.Harness.Hoops
          */
         public unsafe long InsertShellGeometry(long geometryID, String options)
         {
-            using (var opt = new StringPtr(options))
+            using (var optionsNative = new StringPtr(options))
             {
                 // Generate in the currently open segment
-                return Module1.HC_Generate_Shell_From_Geometry(geometryID, opt.ToCharPointer());
+                return Module1.HC_Generate_Shell_From_Geometry(geometryID, optionsNative.ToCharPointer());
             }
         }
 
@@ -122,11 +122,11 @@ namespace QUADATO.Harness.Hoops
             // Builds the major and minor axis endpoints radius away along X and Y, so the
             // elliptical arc is a circle; for example, center (1,2,0) with radius 3 gives (4,2,0)
             // and (1,5,0).
-            var ref1 = new Point3(0, radius, 0.0f); ;
-            var ref2 = center + ref1;
-            var ref0 = new Point3(radius, 0, 0);
-            Point3 newcenter = center + ref0;
-            return InsertEllipticalArc(center, newcenter, ref2, start, end);
+            var minorOffset = new Point3(0, radius, 0.0f);
+            var minor = center + minorOffset;
+            var majorOffset = new Point3(radius, 0, 0);
+            Point3 major = center + majorOffset;
+            return InsertEllipticalArc(center, major, minor, start, end);
         }
 
         public long InsertRadialGrid(Point3 center, Point3 ref1, Point3 ref2, int circleCount, int wedgeCount)

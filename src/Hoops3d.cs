@@ -123,9 +123,9 @@ namespace QUADATO.Harness.Hoops
 
             Segment boxCSeg = new Segment("boxC");
             // Same unit size as "box" but centred on the origin, spanning -0.5..0.5.
-            Point3 max2 = new Point3(0.5f, 0.5f, 0.5f);
-            Point3 min2 = new Point3(-0.5f, -0.5f, -0.5f);
-            GeometryPrimitives.CreateBox(min2, max2, ref positions, ref indices);
+            Point3 maxC = new Point3(0.5f, 0.5f, 0.5f);
+            Point3 minC = new Point3(-0.5f, -0.5f, -0.5f);
+            GeometryPrimitives.CreateBox(minC, maxC, ref positions, ref indices);
             boxCSeg.InsertShell(positions, indices);
             primitives.boxC = boxCSeg;
 
@@ -519,26 +519,26 @@ namespace QUADATO.Harness.Hoops
             {
                 // Both the plain and hemisphere variants of top and bottom map to the same view
                 // type, and both iso corners map to Iso.
-                switch ((int)Native.HC_KShow_View_Mode(m_pView))
+                switch (Native.HC_KShow_View_Mode(m_pView))
                 {
-                    case (int)HViewOrientation.HVO_BOTTOM:
-                    case (int)HViewOrientation.HVO_HEM_BOTTOM:
+                    case HViewOrientation.HVO_BOTTOM:
+                    case HViewOrientation.HVO_HEM_BOTTOM:
                         return ViewType.Bottom;
-                    case (int)HViewOrientation.HVO_TOP:
-                    case (int)HViewOrientation.HVO_HEM_TOP:
+                    case HViewOrientation.HVO_TOP:
+                    case HViewOrientation.HVO_HEM_TOP:
                         return ViewType.Top;
-                    case (int)HViewOrientation.HVO_ISO_SW:
-                    case (int)HViewOrientation.HVO_ISO_SE:
+                    case HViewOrientation.HVO_ISO_SW:
+                    case HViewOrientation.HVO_ISO_SE:
                         return ViewType.Iso;
-                    case (int)HViewOrientation.HVO_FRONT:
+                    case HViewOrientation.HVO_FRONT:
                         return ViewType.Front;
-                    case (int)HViewOrientation.HVO_BACK:
+                    case HViewOrientation.HVO_BACK:
                         return ViewType.Back;
-                    case (int)HViewOrientation.HVO_RIGHT:
+                    case HViewOrientation.HVO_RIGHT:
                         return ViewType.Right;
-                    case (int)HViewOrientation.HVO_LEFT:
+                    case HViewOrientation.HVO_LEFT:
                         return ViewType.Left;
-                    case (int)HViewOrientation.HVO_NONE:
+                    case HViewOrientation.HVO_NONE:
                         return ViewType.None;
                     default:
                         Debug.Assert(false);
@@ -565,8 +565,8 @@ namespace QUADATO.Harness.Hoops
                     // number.
                     default:
 						{
-							int num = (int)Native.HC_KShow_View_Rendering_Options(m_pView);
-							Debug.Fail("Nepodporovany RenderMode (" + num.ToString() + ")");
+							int mode = (int)Native.HC_KShow_View_Rendering_Options(m_pView);
+							Debug.Fail("Nepodporovany RenderMode (" + mode.ToString() + ")");
 							return RenderType.Unknown;
 						}
                 }

@@ -47,7 +47,7 @@ namespace QUADATO.Harness.Hoops
 
         /**
          * Find or create a segment in a given parent
-         * @param parent Parent segment key
+         * @param parentKey Parent segment key
          * @param id ID of the segment (HOOPS doesn't have alphanumeric keys so we need to fake it)
          * @return key of the segment
          */
@@ -79,8 +79,7 @@ namespace QUADATO.Harness.Hoops
             // open and it remains the one that is open afterwards.
             using (var idNative = new StringPtr(id))
             {
-                var result = Module1.HC_Create_Segment(idNative.ToCharPointer());
-                return result;
+                return Module1.HC_Create_Segment(idNative.ToCharPointer());
             }
         }
 
@@ -123,7 +122,7 @@ namespace QUADATO.Harness.Hoops
          * Set the style of a segment to that of the provided style segment
          * provided. Objects subsequently created in this segment will use
          * the new style (where not overridden).
-         * @param key Key of the style segment to ues
+         * @param styleKey Key of the style segment to use
          * @return key of the style reference
          */
         public long SetStyle(long styleKey)

@@ -56,16 +56,16 @@ namespace QUADATO.Harness.Hoops
         {
             // The managed path is converted to an unmanaged string here and released in the
             // finally block, so the conversion is freed even when segment creation throws.
-            StringPtr stringPtr = path;
+            StringPtr pathPtr = path;
             try
             {
                 // The key returned by the native create call goes through Init, which checks that
                 // it really names a segment.
-                Init(HC_Create_Segment((CharPointer)stringPtr));
+                Init(HC_Create_Segment(pathPtr));
             }
             finally
             {
-                stringPtr.Dispose();
+                pathPtr.Dispose();
             }
         }
 
@@ -1288,12 +1288,12 @@ namespace QUADATO.Harness.Hoops
         {
             // Every part except the last is rebuilt with a trailing slash, so "/a/b/c" gives
             // "/a/b/" and a name with no slash gives "".
-            var res = Path.Split('/');
+            var parts = Path.Split('/');
             var sb = new StringBuilder();
             // The split has at least one part, so this loop runs zero times for a path with no
             // slash.
-            for (int i = 0; i < res.Length - 1; i++)
-                sb.Append(res[i] + "/");
+            for (int i = 0; i < parts.Length - 1; i++)
+                sb.Append(parts[i] + "/");
             return sb.ToString();
         }
 
@@ -1306,9 +1306,7 @@ namespace QUADATO.Harness.Hoops
             // parent.
             var seg = new Segment(GetPathWithoutName() + "nonscalable");
             const string value = @"mask transform = (camera = scale, model = scale)";
-            // The value is a constant that is not empty, so this check always passes.
-            if (!String.IsNullOrEmpty(value))
-                seg.SetStringOption("rendering options", value);
+            seg.SetStringOption("rendering options", value);
             // The order matters: first the children of this segment move under the nonscalable
             // sibling, then the sibling moves back under this segment. With the steps swapped the
             // sibling would be moved inside itself.
@@ -1420,12 +1418,11 @@ namespace QUADATO.Harness.Hoops
             var direction = new Vector3(originPt, farPt);
             var worldRay = new Ray(originPt, direction);
 
-            Vector3 dir = worldRay.Direction;
             // If the plane normal is at right angles to the ray direction, the dot product is zero
             // and the ray never meets the plane.
-            Single f = clipPlane.Normal.DotProduct(dir);
+            Single normalDotDir = clipPlane.Normal.DotProduct(worldRay.Direction);
 
-            if (f.EqualsWithEps(0))
+            if (normalDotDir.EqualsWithEps(0))
             {
                 // Callers must check for Point3.Invalid before using the result.
                 return Point3.Invalid; // parallel
@@ -1435,11 +1432,11 @@ namespace QUADATO.Harness.Hoops
             // The ray parameter is t = (-(n·o) - d) / (n·dir). For example, with n = (0,0,1), d =
             // 0, o = (0,0,5) and dir = (0,0,-1), t = (-5 - 0) / -1 = 5, which is the point
             // (0,0,0).
-            var num = (double)(-clipPlane.Normal.DotProduct(o));
+            var negNormalDotOrigin = (double)(-clipPlane.Normal.DotProduct(o));
             // The division is done in double and then cast to float for GetPointOnRay.
-            var num1 = (float)((num - clipPlane.Constant) / f);
+            var t = (float)((negNormalDotOrigin - clipPlane.Constant) / normalDotDir);
 
-            return worldRay.GetPointOnRay(num1);
+            return worldRay.GetPointOnRay(t);
         }
 
         /// <summary>
@@ -1866,16 +1863,16 @@ namespace QUADATO.Harness.Hoops
         public Shell InsertCone(Point3 center, float radius, float height)
         {
             HC_Open_Segment_By_Key(_key);
-            Shell cuttingSection;
+            Shell cone;
             try
             {
-                cuttingSection = Geometry.InsertCone(center, radius, height);
+                cone = Geometry.InsertCone(center, radius, height);
             }
             finally
             {
                 HC_Close_Segment();
             }
-            return cuttingSection;
+            return cone;
         }
 
         /// <summary>
@@ -1949,16 +1946,16 @@ namespace QUADATO.Harness.Hoops
         public Ellipse InsertEllipse(Point3 ctr, Point3 major, Point3 minor)
         {
             HC_Open_Segment_By_Key(_key);
-            Ellipse elipse;
+            Ellipse ellipse;
             try
             {
-                elipse = Geometry.InsertEllipse(ctr, major, minor);
+                ellipse = Geometry.InsertEllipse(ctr, major, minor);
             }
             finally
             {
                 HC_Close_Segment();
             }
-            return elipse;
+            return ellipse;
         }
 
         /// <summary>
@@ -1968,16 +1965,16 @@ namespace QUADATO.Harness.Hoops
         public Ellipse InsertEllipse()
         {
             HC_Open_Segment_By_Key(_key);
-            Ellipse elipse;
+            Ellipse ellipse;
             try
             {
-                elipse = Geometry.InsertEllipse();
+                ellipse = Geometry.InsertEllipse();
             }
             finally
             {
                 HC_Close_Segment();
             }
-            return elipse;
+            return ellipse;
         }
 
         /// <summary>
@@ -1987,16 +1984,16 @@ namespace QUADATO.Harness.Hoops
         public EllipticalArc InsertEllipticalArc(Point3 center, Point3 major, Point3 minor, Single start, Single end)
         {
             HC_Open_Segment_By_Key(_key);
-            EllipticalArc elipse;
+            EllipticalArc ellipticalArc;
             try
             {
-                elipse = Geometry.InsertEllipticalArc(center, major, minor, start, end);
+                ellipticalArc = Geometry.InsertEllipticalArc(center, major, minor, start, end);
             }
             finally
             {
                 HC_Close_Segment();
             }
-            return elipse;
+            return ellipticalArc;
         }
 
         /// <summary>
@@ -2006,16 +2003,16 @@ namespace QUADATO.Harness.Hoops
         public EllipticalArc InsertEllipticalArc()
         {
             HC_Open_Segment_By_Key(_key);
-            EllipticalArc elipse;
+            EllipticalArc ellipticalArc;
             try
             {
-                elipse = Geometry.InsertEllipticalArc();
+                ellipticalArc = Geometry.InsertEllipticalArc();
             }
             finally
             {
                 HC_Close_Segment();
             }
-            return elipse;
+            return ellipticalArc;
         }
 
         /// <summary>
@@ -2136,7 +2133,7 @@ namespace QUADATO.Harness.Hoops
             try
             {
                 // No pixel data is passed, so the image is inserted with only its size and name.
-                image = Geometry.InsertImage(name, center, width, height, (byte[])null);
+                image = Geometry.InsertImage(name, center, width, height, null);
             }
             finally
             {
@@ -3788,7 +3785,7 @@ namespace QUADATO.Harness.Hoops
                 {
                     // A null model info reads as zero for every count, so zero can mean either no
                     // items or no data.
-                    return _mInfo == null ? 0 : (int)(_mInfo->circles);
+                    return _mInfo == null ? 0 : _mInfo->circles;
                 }
             }
 
@@ -3800,7 +3797,7 @@ namespace QUADATO.Harness.Hoops
             {
                 get
                 {
-                    return _mInfo == null ? 0 : (int)(_mInfo->circular_arcs);
+                    return _mInfo == null ? 0 : _mInfo->circular_arcs;
                 }
             }
 
@@ -3812,7 +3809,7 @@ namespace QUADATO.Harness.Hoops
             {
                 get
                 {
-                    return _mInfo == null ? 0 : (int)(_mInfo->circular_chords);
+                    return _mInfo == null ? 0 : _mInfo->circular_chords;
                 }
             }
 
@@ -3824,7 +3821,7 @@ namespace QUADATO.Harness.Hoops
             {
                 get
                 {
-                    return _mInfo == null ? 0 : (int)(_mInfo->circular_wedges);
+                    return _mInfo == null ? 0 : _mInfo->circular_wedges;
                 }
             }
 
@@ -3836,7 +3833,7 @@ namespace QUADATO.Harness.Hoops
             {
                 get
                 {
-                    return _mInfo == null ? 0 : (int)(_mInfo->cutting_planes);
+                    return _mInfo == null ? 0 : _mInfo->cutting_planes;
                 }
             }
 
@@ -3848,7 +3845,7 @@ namespace QUADATO.Harness.Hoops
             {
                 get
                 {
-                    return _mInfo == null ? 0 : (int)(_mInfo->cylinders);
+                    return _mInfo == null ? 0 : _mInfo->cylinders;
                 }
             }
 
@@ -3860,7 +3857,7 @@ namespace QUADATO.Harness.Hoops
             {
                 get
                 {
-                    return _mInfo == null ? 0 : (int)(_mInfo->distant_lights);
+                    return _mInfo == null ? 0 : _mInfo->distant_lights;
                 }
             }
 
@@ -3872,7 +3869,7 @@ namespace QUADATO.Harness.Hoops
             {
                 get
                 {
-                    return _mInfo == null ? 0 : (int)(_mInfo->ellipses);
+                    return _mInfo == null ? 0 : _mInfo->ellipses;
                 }
             }
 
@@ -3884,7 +3881,7 @@ namespace QUADATO.Harness.Hoops
             {
                 get
                 {
-                    return _mInfo == null ? 0 : (int)(_mInfo->elliptical_arcs);
+                    return _mInfo == null ? 0 : _mInfo->elliptical_arcs;
                 }
             }
 
@@ -3896,7 +3893,7 @@ namespace QUADATO.Harness.Hoops
             {
                 get
                 {
-                    return _mInfo == null ? 0 : (int)(_mInfo->faces);
+                    return _mInfo == null ? 0 : _mInfo->faces;
                 }
             }
 
@@ -3908,7 +3905,7 @@ namespace QUADATO.Harness.Hoops
             {
                 get
                 {
-                    return _mInfo == null ? 0 : (int)(_mInfo->grids);
+                    return _mInfo == null ? 0 : _mInfo->grids;
                 }
             }
 
@@ -3920,7 +3917,7 @@ namespace QUADATO.Harness.Hoops
             {
                 get
                 {
-                    return _mInfo == null ? 0 : (int)(_mInfo->images);
+                    return _mInfo == null ? 0 : _mInfo->images;
                 }
             }
 
@@ -3932,7 +3929,7 @@ namespace QUADATO.Harness.Hoops
             {
                 get
                 {
-                    return _mInfo == null ? 0 : (int)(_mInfo->infinite_lines);
+                    return _mInfo == null ? 0 : _mInfo->infinite_lines;
                 }
             }
 
@@ -3944,7 +3941,7 @@ namespace QUADATO.Harness.Hoops
             {
                 get
                 {
-                    return _mInfo == null ? 0 : (int)(_mInfo->infinite_rays);
+                    return _mInfo == null ? 0 : _mInfo->infinite_rays;
                 }
             }
 
@@ -3956,7 +3953,7 @@ namespace QUADATO.Harness.Hoops
             {
                 get
                 {
-                    return _mInfo == null ? 0 : (int)(_mInfo->lines);
+                    return _mInfo == null ? 0 : _mInfo->lines;
                 }
             }
 
@@ -3968,7 +3965,7 @@ namespace QUADATO.Harness.Hoops
             {
                 get
                 {
-                    return _mInfo == null ? 0 : (int)(_mInfo->local_lights);
+                    return _mInfo == null ? 0 : _mInfo->local_lights;
                 }
             }
 
@@ -3980,7 +3977,7 @@ namespace QUADATO.Harness.Hoops
             {
                 get
                 {
-                    return _mInfo == null ? 0 : (int)(_mInfo->markers);
+                    return _mInfo == null ? 0 : _mInfo->markers;
                 }
             }
 
@@ -3992,7 +3989,7 @@ namespace QUADATO.Harness.Hoops
             {
                 get
                 {
-                    return _mInfo == null ? 0 : (int)(_mInfo->matrices);
+                    return _mInfo == null ? 0 : _mInfo->matrices;
                 }
             }
 
@@ -4004,7 +4001,7 @@ namespace QUADATO.Harness.Hoops
             {
                 get
                 {
-                    return _mInfo == null ? 0 : (int)(_mInfo->meshes);
+                    return _mInfo == null ? 0 : _mInfo->meshes;
                 }
             }
 
@@ -4016,7 +4013,7 @@ namespace QUADATO.Harness.Hoops
             {
                 get
                 {
-                    return _mInfo == null ? 0 : (int)(_mInfo->polycylinders);
+                    return _mInfo == null ? 0 : _mInfo->polycylinders;
                 }
             }
 
@@ -4028,7 +4025,7 @@ namespace QUADATO.Harness.Hoops
             {
                 get
                 {
-                    return _mInfo == null ? 0 : (int)(_mInfo->polygons);
+                    return _mInfo == null ? 0 : _mInfo->polygons;
                 }
             }
 
@@ -4040,7 +4037,7 @@ namespace QUADATO.Harness.Hoops
             {
                 get
                 {
-                    return _mInfo == null ? 0 : (int)(_mInfo->polylines);
+                    return _mInfo == null ? 0 : _mInfo->polylines;
                 }
             }
 
@@ -4052,7 +4049,7 @@ namespace QUADATO.Harness.Hoops
             {
                 get
                 {
-                    return _mInfo == null ? 0 : (int)(_mInfo->shells);
+                    return _mInfo == null ? 0 : _mInfo->shells;
                 }
             }
 
@@ -4064,7 +4061,7 @@ namespace QUADATO.Harness.Hoops
             {
                 get
                 {
-                    return _mInfo == null ? 0 : (int)(_mInfo->spheres);
+                    return _mInfo == null ? 0 : _mInfo->spheres;
                 }
             }
 
@@ -4076,7 +4073,7 @@ namespace QUADATO.Harness.Hoops
             {
                 get
                 {
-                    return _mInfo == null ? 0 : (int)(_mInfo->spot_lights);
+                    return _mInfo == null ? 0 : _mInfo->spot_lights;
                 }
             }
 
@@ -4088,7 +4085,7 @@ namespace QUADATO.Harness.Hoops
             {
                 get
                 {
-                    return _mInfo == null ? 0 : (int)(_mInfo->string_cursors);
+                    return _mInfo == null ? 0 : _mInfo->string_cursors;
                 }
             }
 
@@ -4100,7 +4097,7 @@ namespace QUADATO.Harness.Hoops
             {
                 get
                 {
-                    return _mInfo == null ? 0 : (int)(_mInfo->references);
+                    return _mInfo == null ? 0 : _mInfo->references;
                 }
             }
 
@@ -4112,7 +4109,7 @@ namespace QUADATO.Harness.Hoops
             {
                 get
                 {
-                    return _mInfo == null ? 0 : (int)(_mInfo->texts);
+                    return _mInfo == null ? 0 : _mInfo->texts;
                 }
             }
 
@@ -4124,7 +4121,7 @@ namespace QUADATO.Harness.Hoops
             {
                 get
                 {
-                    return _mInfo == null ? 0 : (int)(_mInfo->unknown);
+                    return _mInfo == null ? 0 : _mInfo->unknown;
                 }
             }
 
@@ -4136,7 +4133,7 @@ namespace QUADATO.Harness.Hoops
             {
                 get
                 {
-                    return _mInfo == null ? 0 : (int)(_mInfo->segments);
+                    return _mInfo == null ? 0 : _mInfo->segments;
                 }
             }
 
@@ -4148,7 +4145,7 @@ namespace QUADATO.Harness.Hoops
             {
                 get
                 {
-                    return _mInfo == null ? 0 : (int)(_mInfo->triangles);
+                    return _mInfo == null ? 0 : _mInfo->triangles;
                 }
             }
 
@@ -4160,7 +4157,7 @@ namespace QUADATO.Harness.Hoops
             {
                 get
                 {
-                    return _mInfo == null ? 0 : (int)(_mInfo->tristrips);
+                    return _mInfo == null ? 0 : _mInfo->tristrips;
                 }
             }
 
@@ -4172,7 +4169,7 @@ namespace QUADATO.Harness.Hoops
             {
                 get
                 {
-                    return _mInfo == null ? 0 : (int)(_mInfo->vertices);
+                    return _mInfo == null ? 0 : _mInfo->vertices;
                 }
             }
 

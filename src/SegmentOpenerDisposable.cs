@@ -18,7 +18,6 @@ namespace QUADATO.Harness.Hoops
         /// <param name="segment">Segment path.</param>
         unsafe public SegmentOpenerDisposable(string segment)
         {
-            m_isDisposed = false;
             using (StringPtr p = new StringPtr(segment))
             {
                 // The segment stays open after the StringPtr is released; only the native open

@@ -42,59 +42,41 @@ namespace h
         }
         public override string ToString()
         {
-            string text;
+            string primaryText;
             // Each null part becomes an empty string so the format call never receives a null
             // argument.
             if (this.InnerException != null)
             {
-                text = this.InnerException.ToString();
+                primaryText = this.InnerException.ToString();
             }
             else
             {
-                text = string.Empty;
+                primaryText = string.Empty;
             }
-            string text2;
+            string nestedText;
             if (this.NestedException != null)
             {
-                text2 = this.NestedException.ToString();
+                nestedText = this.NestedException.ToString();
             }
             else
             {
-                text2 = string.Empty;
+                nestedText = string.Empty;
             }
-            object[] array = new object[4];
-            array[0] = base.GetType();
-            string text3;
+            object[] args = new object[4];
+            args[0] = base.GetType();
+            string message;
             if (this.Message != null)
             {
-                text3 = this.Message;
+                message = this.Message;
             }
             else
             {
-                text3 = string.Empty;
+                message = string.Empty;
             }
-            array[1] = text3;
-            string text4;
-            if (text != null)
-            {
-                text4 = text;
-            }
-            else
-            {
-                text4 = string.Empty;
-            }
-            array[2] = text4;
-            string text5;
-            if (text2 != null)
-            {
-                text5 = text2;
-            }
-            else
-            {
-                text5 = string.Empty;
-            }
-            array[3] = text5;
-            return string.Format(formatString, array);
+            args[1] = message;
+            args[2] = primaryText;
+            args[3] = nestedText;
+            return string.Format(formatString, args);
         }
 
         [SecurityCritical]

@@ -24,7 +24,6 @@ namespace h
             RuntimeHelpers.PrepareConstrainedRegions();
             try
             {
-                RuntimeHelpers.PrepareConstrainedRegions();
                 // Lock ownership is tracked by lockTaken so the finally block releases it only if
                 // it was acquired.
                 Monitor.Enter(@lock, ref lockTaken);
@@ -68,7 +67,6 @@ namespace h
             RuntimeHelpers.PrepareConstrainedRegions();
             try
             {
-                RuntimeHelpers.PrepareConstrainedRegions();
                 Monitor.Enter(@lock, ref lockTaken);
                 // Handlers run while the lock is held, so a handler that calls AddHandler from
                 // another thread would block.
