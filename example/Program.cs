@@ -36,10 +36,10 @@ namespace Example
                 floor.InsertPolygon(new[] { new Point3(-2, -1, -2), new Point3(2, -1, -2), new Point3(2, -1, 2), new Point3(-2, -1, 2) });
                 floor.Color = "faces=grey";
 
-                Segment camera = view.View;
-                camera.Camera.Position = new Point3(0, 2, -8);
-                camera.Camera.Target = new Point3(0, 0, 0);
-                camera.Camera.Up = new Vector3(0, 1, 0);
+                Segment viewSegment = view.View;
+                viewSegment.Camera.Position = new Point3(0, 2, -8);
+                viewSegment.Camera.Target = new Point3(0, 0, 0);
+                viewSegment.Camera.Up = new Vector3(0, 1, 0);
                 view.Projection = Hoops3d.ProjectionType.Perspective;
 
                 view.Fit(model);

@@ -21,7 +21,7 @@ namespace QUADATO.Harness.Hoops
 		/// Inserts a zero-radius circle at the origin to get a new key.
 		/// </summary>
 		public Circle()
-			: base(HPInvoke.HC_QInsert_Circle_By_Radius(0, 0, (float)0.0, 0))
+			: base(HPInvoke.HC_QInsert_Circle_By_Radius(0, 0, 0, 0))
 		{
 		}
 

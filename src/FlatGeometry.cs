@@ -95,7 +95,7 @@ namespace QUADATO.Harness.Hoops
 		/// </summary>
 		protected override int GetPointCount()
 		{
-			return 3;
+			return _pointCount;
 		}
 
 		#endregion protected methods

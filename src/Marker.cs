@@ -32,9 +32,8 @@ namespace QUADATO.Harness.Hoops
 
         protected override Point3[] GetPointArray()
         {
-            Point3 pt = this.Position;
             // A marker always reports exactly one point.
-            Point3[] points = { pt };
+            Point3[] points = { this.Position };
 
             return points;
         }

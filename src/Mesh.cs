@@ -33,26 +33,26 @@ namespace QUADATO.Harness.Hoops
 
             if (ver >= 1)
             {
-                Int32 n, i;
+                Int32 vertexBytes, texCoordBytes;
 
-                n = br.ReadInt32();
-                Byte[] data1 = br.ReadBytes(n);
+                vertexBytes = br.ReadInt32();
+                Byte[] vertexData = br.ReadBytes(vertexBytes);
                 // The element count comes from the byte length, so trailing bytes shorter than one
                 // Point3 are dropped; the vertex block must precede the texture coordinates.
                 this.SetVertexArray(
-                    HConvert.ByteArrayToPoint(data1),
+                    HConvert.ByteArrayToPoint(vertexData),
                     0,
-                    data1.Length / sizeof(Point3)
+                    vertexData.Length / sizeof(Point3)
                 );
 
                 // Read straight after the vertex block; its length prefix gives the texture
                 // coordinate bytes that follow.
-                i = br.ReadInt32();
-                Byte[] data2 = br.ReadBytes(i);
+                texCoordBytes = br.ReadInt32();
+                Byte[] texCoordData = br.ReadBytes(texCoordBytes);
                 this.SetTexCoordArray(
-                    HConvert.ByteArrayToTCoord(data2),
+                    HConvert.ByteArrayToTCoord(texCoordData),
                     0,
-                    data2.Length / sizeof(TCoord)
+                    texCoordData.Length / sizeof(TCoord)
                 );
             }
         }

@@ -68,7 +68,7 @@ namespace QUADATO.Harness.Hoops
         #region Indexed access
 
         public Point3 get_Vertex(Int32 index) { return this.GetVertexArray(index, 1)[0]; }
-        public void set_Vertex(Int32 index, Point3 point) { Point3[] arr = { point }; SetVertexArray(arr, index, 1); }
+        public void set_Vertex(Int32 index, Point3 point) { SetVertexArray(new[] { point }, index, 1); }
         /// <summary>
         /// The shell and its vertex are opened around the colour call, so the colour applies to
         /// that one vertex; null removes its colour.
@@ -201,8 +201,8 @@ namespace QUADATO.Harness.Hoops
                 // Vertex.
                 if (chunkSizeInBytes == 0)
                 {
-                    Int32 n1 = br.ReadInt32();
-                    Byte[] data = br.ReadBytes(n1);
+                    Int32 n = br.ReadInt32();
+                    Byte[] data = br.ReadBytes(n);
                     this.VertexArray = HConvert.ByteArrayToPoint(data);
                 }
                 else
@@ -210,144 +210,144 @@ namespace QUADATO.Harness.Hoops
                     Int32 i = 0;
                     // The prefix is a byte count; it is turned into a point count, dropping any
                     // remainder.
-                    Int32 n1 = br.ReadInt32() / sizeof(Point3);
-                    Int32 n2 = Math.Min(chunkSizeInBytes / sizeof(Point3), n1);
-                    if (n2 > 0)
+                    Int32 total = br.ReadInt32() / sizeof(Point3);
+                    Int32 count = Math.Min(chunkSizeInBytes / sizeof(Point3), total);
+                    if (count > 0)
                     {
                         do
                         {
                             // Each piece is written at offset i, so the vertex array is filled in
                             // order. Example: 1000 points with room for 400 per chunk gives pieces
                             // of 400, 400 and 200.
-                            Point3[] pArray = HConvert.ByteArrayToPoint(ReadBytesExact(br, sizeof(Point3) * n2));
-                            this.SetVertexArray(pArray, i, n2);
-                            i += n2;
-                            n2 = Math.Min(chunkSizeInBytes / sizeof(Point3), n1 - i);
+                            Point3[] pArray = HConvert.ByteArrayToPoint(ReadBytesExact(br, sizeof(Point3) * count));
+                            this.SetVertexArray(pArray, i, count);
+                            i += count;
+                            count = Math.Min(chunkSizeInBytes / sizeof(Point3), total - i);
                         }
-                        while (n2 > 0);
+                        while (count > 0);
                     }
                 }
 
                 // Face.
                 if (chunkSizeInBytes == 0)
                 {
-                    Int32 n1 = br.ReadInt32();
-                    Byte[] data = br.ReadBytes(n1);
+                    Int32 n = br.ReadInt32();
+                    Byte[] data = br.ReadBytes(n);
                     this.FaceArray = HConvert.ByteArrayToInt32(data);
                 }
                 else
                 {
                     Int32 i = 0;
                     // Byte count divided by 4 gives the number of Int32 entries in the face list.
-                    Int32 n1 = (Int32)((UInt64)br.ReadInt32() >> 2);
-                    Int32 n2 = ((Int32)((UInt64)chunkSizeInBytes >> 2));
-                    Int32 n3 = Math.Min(n2, n1);
-                    if (n3 > 0)
+                    Int32 total = br.ReadInt32() >> 2;
+                    Int32 chunkEntries = chunkSizeInBytes >> 2;
+                    Int32 limit = Math.Min(chunkEntries, total);
+                    if (limit > 0)
                     {
                         do
                         {
                             // The position is saved so the scan ahead can be undone and the whole
                             // piece read in one go.
-                            Int64 p = br.BaseStream.Position;
-                            Int32 n4 = 0;
+                            Int64 start = br.BaseStream.Position;
+                            Int32 entries = 0;
                             // Each face is a count followed by that many vertex indices, so its
                             // size is count plus one entries; a negative count is corrupt data.
-                            Int32 n5 = br.ReadInt32();
-                            if (n5 < 0) throw new InvalidDataException();
+                            Int32 vertexCount = br.ReadInt32();
+                            if (vertexCount < 0) throw new InvalidDataException();
                             // Whole faces are gathered until the next one would pass the chunk
                             // limit, so a face is never split across chunks.
-                            if (n5 < n3)
+                            if (vertexCount < limit)
                             {
                                 do
                                 {
-                                    br.BaseStream.Position += (n5 * sizeof(Int32));
-                                    n4 += (n5 + 1);
-                                    if (n4 >= n3) break;
-                                    n5 = br.ReadInt32();
-                                    if (n5 < 0) throw new InvalidDataException();
+                                    br.BaseStream.Position += (vertexCount * sizeof(Int32));
+                                    entries += (vertexCount + 1);
+                                    if (entries >= limit) break;
+                                    vertexCount = br.ReadInt32();
+                                    if (vertexCount < 0) throw new InvalidDataException();
                                 }
-                                while ((n5 + n4) < n3);
+                                while ((vertexCount + entries) < limit);
                             }
 
-                            // A first face larger than the chunk leaves n4 at 0; it is rejected,
+                            // A first face larger than the chunk leaves entries at 0; it is rejected,
                             // since reading 0 entries would never advance.
-                            if (n4 == 0) throw new InvalidDataException();
+                            if (entries == 0) throw new InvalidDataException();
 
-                            // Return to the piece start and read exactly the n4 entries measured
+                            // Return to the piece start and read exactly the entries measured
                             // by the scan.
-                            br.BaseStream.Position = p;
-                            Int32[] piArray = HConvert.ByteArrayToInt32(ReadBytesExact(br, n4 * sizeof(Int32)));
-                            this.SetFaceArray(piArray, i, n4);
-                            i += n4;
-                            n3 = Math.Min(n2, n1 - i);
+                            br.BaseStream.Position = start;
+                            Int32[] piArray = HConvert.ByteArrayToInt32(ReadBytesExact(br, entries * sizeof(Int32)));
+                            this.SetFaceArray(piArray, i, entries);
+                            i += entries;
+                            limit = Math.Min(chunkEntries, total - i);
                         }
-                        while (n3 > 0);
+                        while (limit > 0);
                     }
                 }
 
                 // Texture coordinates.
                 if (chunkSizeInBytes == 0)
                 {
-                    Int32 n1 = br.ReadInt32();
-                    Byte[] data = br.ReadBytes(n1);
+                    Int32 n = br.ReadInt32();
+                    Byte[] data = br.ReadBytes(n);
                     this.TexCoordArray = HConvert.ByteArrayToTCoord(data);
                 }
                 else
                 {
                     Int32 i = 0;
                     // Same chunked scheme as the vertices, in TCoord units.
-                    Int32 n1 = br.ReadInt32() / sizeof(TCoord);
-                    Int32 n2 = Math.Min(chunkSizeInBytes / sizeof(TCoord), n1);
-                    if (n2 > 0)
+                    Int32 total = br.ReadInt32() / sizeof(TCoord);
+                    Int32 count = Math.Min(chunkSizeInBytes / sizeof(TCoord), total);
+                    if (count > 0)
                     {
                         do
                         {
-                            TCoord[] tCoordArray = HConvert.ByteArrayToTCoord(ReadBytesExact(br, sizeof(TCoord) * n2));
-                            this.SetTexCoordArray(tCoordArray, i, n2);
-                            i += n2;
-                            n2 = Math.Min(chunkSizeInBytes / sizeof(TCoord), n1 - i);
+                            TCoord[] tCoordArray = HConvert.ByteArrayToTCoord(ReadBytesExact(br, sizeof(TCoord) * count));
+                            this.SetTexCoordArray(tCoordArray, i, count);
+                            i += count;
+                            count = Math.Min(chunkSizeInBytes / sizeof(TCoord), total - i);
                         }
-                        while (n2 > 0);
+                        while (count > 0);
                     }
                 }
 
                 // Normal.
                 if (chunkSizeInBytes == 0)
                 {
-                    Int32 n1 = br.ReadInt32();
-                    Byte[] data = br.ReadBytes(n1);
+                    Int32 n = br.ReadInt32();
+                    Byte[] data = br.ReadBytes(n);
                     this.NormalArray = HConvert.ByteArrayToVector(data);
                 }
                 else
                 {
                     Int32 i = 0;
                     // Same chunked scheme as the vertices, in Vector3 units.
-                    Int32 n1 = br.ReadInt32() / sizeof(Vector3);
-                    Int32 n2 = Math.Min(chunkSizeInBytes / sizeof(Vector3), n1);
-                    if (n2 > 0)
+                    Int32 total = br.ReadInt32() / sizeof(Vector3);
+                    Int32 count = Math.Min(chunkSizeInBytes / sizeof(Vector3), total);
+                    if (count > 0)
                     {
                         do
                         {
-                            Vector3[] vArray = HConvert.ByteArrayToVector(ReadBytesExact(br, sizeof(Vector3) * n2));
-                            this.SetNormalArray(vArray, i, n2);
-                            i += n2;
-                            n2 = Math.Min(chunkSizeInBytes / sizeof(Vector3), n1 - i);
+                            Vector3[] vArray = HConvert.ByteArrayToVector(ReadBytesExact(br, sizeof(Vector3) * count));
+                            this.SetNormalArray(vArray, i, count);
+                            i += count;
+                            count = Math.Min(chunkSizeInBytes / sizeof(Vector3), total - i);
                         }
-                        while (n2 > 0);
+                        while (count > 0);
                     }
                 }
 
                 // LOD
                 Int32 nLod = br.ReadInt32();
-                // LOD levels are numbered from 1; each level holds a count of entries, each a name
+                // LOD levels are numbered from 1; each level holds a count of entries, each a type
                 // string followed by its own serialized geometry.
                 for (Int32 i = 1; i <= nLod; i++)
                 {
-                    Int32 n4 = br.ReadInt32();
-                    for (Int32 j = 0; j < n4; j++)
+                    Int32 count = br.ReadInt32();
+                    for (Int32 j = 0; j < count; j++)
                     {
-                        String s = br.ReadString();
-                        this.InsertLOD(i, s).Deserialize(br, ver, chunkSizeInBytes);
+                        String type = br.ReadString();
+                        this.InsertLOD(i, type).Deserialize(br, ver, chunkSizeInBytes);
                     }
                 }
             }

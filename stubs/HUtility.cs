@@ -1,5 +1,4 @@
 // Stand-in for the native 3D engine and its binding (no drawing): HUtility, the view library's helper functions.
-using System;
 
 namespace QUADATO.Harness.Interop
 {

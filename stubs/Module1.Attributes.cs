@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
 
 namespace QUADATO.Harness.Interop
@@ -296,12 +295,10 @@ namespace QUADATO.Harness.Interop
 		public static void HC_Show_Color(out string value)
 		{
 			Frame e = OpenElement;
-			string v = null;
-			if (e == null) v = ShowAttr(Db.Current, "color");
-			else if (e.Kind == FrameKind.Vertex) e.Geom.VColors.TryGetValue(e.A, out v);
-			else if (e.Kind == FrameKind.Face) e.Geom.FColors.TryGetValue(e.A, out v);
-			else e.Geom.EColors.TryGetValue(EdgeId(e.A, e.B), out v);
-			value = v;
+			if (e == null) value = ShowAttr(Db.Current, "color");
+			else if (e.Kind == FrameKind.Vertex) e.Geom.VColors.TryGetValue(e.A, out value);
+			else if (e.Kind == FrameKind.Face) e.Geom.FColors.TryGetValue(e.A, out value);
+			else e.Geom.EColors.TryGetValue(EdgeId(e.A, e.B), out value);
 		}
 
 

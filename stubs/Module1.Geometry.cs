@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Text.RegularExpressions;
 using StbImageSharp;
 
 namespace QUADATO.Harness.Interop
@@ -576,7 +575,7 @@ namespace QUADATO.Harness.Interop
 			foreach (int i in g.FColors.Keys.Where(i => i >= kept).ToList()) g.FColors.Remove(i);
 		}
 
-		private static void Range(int offset, int count, int size)
+		private static void CheckRange(int offset, int count, int size)
 		{
 			if (offset < 0 || count < 0 || offset + count > size) throw new ArgumentOutOfRangeException("offset", "range " + offset + "+" + count + " outside 0.." + size);
 		}
@@ -586,7 +585,7 @@ namespace QUADATO.Harness.Interop
 		public static void HC_MSet_Vertex_Normals(long key, int offset, int count, float[] normals)
 		{
 			Geom g = Surface(key);
-			Range(offset, count, PointCount(g));
+			CheckRange(offset, count, PointCount(g));
 			float[] n = Pts(count, normals, "normals");
 			for (int i = 0; i < count; i++) g.VNormals[offset + i] = Db.Take(n, i * 3, 3);
 		}
@@ -594,7 +593,7 @@ namespace QUADATO.Harness.Interop
 		public static void HC_MUnSet_Vertex_Normals(long key, int offset, int count)
 		{
 			Geom g = Surface(key);
-			Range(offset, count, PointCount(g));
+			CheckRange(offset, count, PointCount(g));
 			for (int i = 0; i < count; i++) g.VNormals.Remove(offset + i);
 		}
 
@@ -602,7 +601,7 @@ namespace QUADATO.Harness.Interop
 		public static void HC_MShow_Vertex_Normals(long key, int offset, int count, float[] normals)
 		{
 			Geom g = Surface(key);
-			Range(offset, count, PointCount(g));
+			CheckRange(offset, count, PointCount(g));
 			for (int i = 0; i < count; i++)
 			{
 				float[] v;
@@ -640,7 +639,7 @@ namespace QUADATO.Harness.Interop
 		public static void HC_MShow_Net_Vertex_Normals(long key, int offset, int count, float[] normals)
 		{
 			Geom g = Surface(key);
-			Range(offset, count, PointCount(g));
+			CheckRange(offset, count, PointCount(g));
 			float[][] all = NetVertexNormals(g);
 			for (int i = 0; i < count; i++) Array.Copy(all[offset + i], 0, normals, i * 3, 3);
 		}
@@ -648,7 +647,7 @@ namespace QUADATO.Harness.Interop
 		public static void HC_MSet_Face_Normals(long key, int offset, int count, float[] normals)
 		{
 			Geom g = Surface(key);
-			Range(offset, count, FaceCount(g));
+			CheckRange(offset, count, FaceCount(g));
 			float[] n = Pts(count, normals, "normals");
 			for (int i = 0; i < count; i++) g.FNormals[offset + i] = Db.Take(n, i * 3, 3);
 		}
@@ -656,7 +655,7 @@ namespace QUADATO.Harness.Interop
 		public static void HC_MUnSet_Face_Normals(long key, int offset, int count)
 		{
 			Geom g = Surface(key);
-			Range(offset, count, FaceCount(g));
+			CheckRange(offset, count, FaceCount(g));
 			for (int i = 0; i < count; i++) g.FNormals.Remove(offset + i);
 		}
 
@@ -664,7 +663,7 @@ namespace QUADATO.Harness.Interop
 		public static void HC_MShow_Face_Normals(long key, int offset, int count, float[] normals)
 		{
 			Geom g = Surface(key);
-			Range(offset, count, FaceCount(g));
+			CheckRange(offset, count, FaceCount(g));
 			for (int i = 0; i < count; i++)
 			{
 				float[] v;
@@ -678,7 +677,7 @@ namespace QUADATO.Harness.Interop
 		{
 			Geom g = Surface(key);
 			List<int[]> faces = Faces(g);
-			Range(offset, count, faces.Count);
+			CheckRange(offset, count, faces.Count);
 			for (int i = 0; i < count; i++) Array.Copy(NetFaceNormal(g, faces, offset + i), 0, normals, i * 3, 3);
 		}
 
@@ -686,7 +685,7 @@ namespace QUADATO.Harness.Interop
 		public static void HC_MSet_Vertex_Parameters(long key, int offset, int count, int width, float[] parameters)
 		{
 			Geom g = Surface(key);
-			Range(offset, count, PointCount(g));
+			CheckRange(offset, count, PointCount(g));
 			if (width < 1) throw new ArgumentOutOfRangeException("width");
 			float[] p = Db.Need(parameters, count * width, "parameters");
 			if (g.PWidth != width) g.VParams.Clear();
@@ -697,7 +696,7 @@ namespace QUADATO.Harness.Interop
 		public static void HC_MUnSet_Vertex_Parameters(long key, int offset, int count)
 		{
 			Geom g = Surface(key);
-			Range(offset, count, PointCount(g));
+			CheckRange(offset, count, PointCount(g));
 			for (int i = 0; i < count; i++) g.VParams.Remove(offset + i);
 			if (g.VParams.Count == 0) g.PWidth = 0;
 		}
@@ -706,7 +705,7 @@ namespace QUADATO.Harness.Interop
 		public static void HC_MShow_Vertex_Parameters(long key, int offset, int count, out int width, float[] parameters)
 		{
 			Geom g = Surface(key);
-			Range(offset, count, PointCount(g));
+			CheckRange(offset, count, PointCount(g));
 			width = g.PWidth;
 			if (width == 0) return;
 			for (int i = 0; i < count; i++)

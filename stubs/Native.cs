@@ -36,7 +36,7 @@ namespace QUADATO.Harness.Interop
 			public int LodThreshold, CullingThreshold, OcclusionValue;
 			public int PrintCount;
 			public string LastJob;
-			public readonly HashSet<long> Bounds = new HashSet<long>();
+			public readonly HashSet<long> BoundsShown = new HashSet<long>();
 		}
 
 		private static readonly Dictionary<int, View> Views = new Dictionary<int, View>();
@@ -140,11 +140,11 @@ namespace QUADATO.Harness.Interop
 		public static unsafe void HC_KNet_View_Operator_Control(HBaseView* view, bool show, long key, int a, int b)
 		{
 			View v = Get(view);
-			if (show) v.Bounds.Add(key); else v.Bounds.Remove(key);
+			if (show) v.BoundsShown.Add(key); else v.BoundsShown.Remove(key);
 		}
 
 		/// <summary>Whether bounds are shown for the segment.</summary>
-		public static unsafe bool HC_KShow_Net_View_Operator_Control(HBaseView* view, long key) { return Get(view).Bounds.Contains(key); }
+		public static unsafe bool HC_KShow_Net_View_Operator_Control(HBaseView* view, long key) { return Get(view).BoundsShown.Contains(key); }
 
 		public static unsafe void HC_KSelect_Shell(HBaseView* view) { Get(view).ShellSelection = true; }
 		public static unsafe void HC_KUnselect_Shell(HBaseView* view) { Get(view).ShellSelection = false; }

@@ -9,11 +9,11 @@ using System.Text;
 namespace QUADATO.Harness.Interop
 {
 	/*
-	 * One record per line, fields separated by tabs; strings escape \ tab and newline, null is \N.
+	 * One record per line, fields separated by tabs; strings escape \, tab, newline and carriage return, null is \N.
 	 *   QUADATO-STANDIN-SCENE 1              first line
 	 *   seg <name> ... end                   a child segment and what it holds
 	 *   attr <name> <value>, userdata <index> <base64>, texture|linestyle <name> <definition>, glyph <name> <base64>,
-	 *   camera <15 floats> <projection>, matrix|texmatrix <16 floats>, window <4>, textpath <3>, colormap <value>
+	 *   camera <11 floats> <projection>, matrix|texmatrix <16 floats>, window <4>, textpath <3>, colormap <value>
 	 *   geom <type> <id> ... endgeom         a geometry: one line per field, "lod <level>" ... "endlod" for its levels
 	 *   seglod <level> ... endlod            a segment's level of detail
 	 * Include and style targets are written as "model:<path below the model>" or an absolute path; references
@@ -233,12 +233,7 @@ namespace QUADATO.Harness.Interop
 					case "textpath": s.TextPath = Floats(f[1]); break;
 					case "colormap": s.ColorMap = Unesc(f[1]); break;
 					case "seg": ReadSegBody(r, Db.NewSeg(s, Unesc(f[1])), "end"); break;
-					case "geom":
-					{
-						Geom g = ReadGeom(r, f, s, null);
-						s.Children.Add(g);
-						break;
-					}
+					case "geom": s.Children.Add(ReadGeom(r, f, s, null)); break;
 					case "seglod":
 					{
 						List<Item> list = new List<Item>();

@@ -1,6 +1,3 @@
-using System;
-
-
 namespace QUADATO.Harness.MathLib
 {
     /// <summary>

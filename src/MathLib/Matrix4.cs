@@ -28,13 +28,13 @@ namespace QUADATO.Harness.MathLib
         /// <summary>
         /// Builds the matrix from 16 floats in row-major order.
         /// </summary>
-        public Matrix4(float[] sixteen)
+        public Matrix4(float[] values)
         {
-            ArgumentNullException.ThrowIfNull(sixteen);
-            if (sixteen.Length != 16)
-                throw new ArgumentException("A matrix needs 16 values.", nameof(sixteen));
+            ArgumentNullException.ThrowIfNull(values);
+            if (values.Length != 16)
+                throw new ArgumentException("A matrix needs 16 values.", nameof(values));
             for (int i = 0; i < 16; i++)
-                _m[i] = sixteen[i];
+                _m[i] = values[i];
         }
 
         /// <summary>

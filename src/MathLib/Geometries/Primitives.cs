@@ -63,19 +63,19 @@ namespace QUADATO.Harness.MathLib.Geometries
 
         /// <summary>
         /// A flat pin in the XY plane, facing +Z, whose tip is at the origin: a triangle from the
-        /// tip up to y = c, topped by an a (wide, centred on x = 0) by b (high) rectangle from
-        /// y = c to y = c + b. Texture coordinates map the pin's bounds to (0,0)..(1,1).
+        /// tip up to y = tipHeight, topped by a width (centred on x = 0) by headHeight rectangle
+        /// from y = tipHeight to y = tipHeight + headHeight. Texture coordinates map the pin's bounds to (0,0)..(1,1).
         /// </summary>
-        public static void CreateFlatPin(float a, float b, float c, ref Point3[] positions, ref int[] indices, ref TCoord[] tcoords)
+        public static void CreateFlatPin(float width, float headHeight, float tipHeight, ref Point3[] positions, ref int[] indices, ref TCoord[] tcoords)
         {
-            float w = a / 2, top = c + b;
+            float w = width / 2, top = tipHeight + headHeight;
             positions = new[]
             {
                 new Point3(0, 0, 0),
-                new Point3(w, c, 0),
+                new Point3(w, tipHeight, 0),
                 new Point3(w, top, 0),
                 new Point3(-w, top, 0),
-                new Point3(-w, c, 0)
+                new Point3(-w, tipHeight, 0)
             };
             indices = new[]
             {
@@ -84,7 +84,7 @@ namespace QUADATO.Harness.MathLib.Geometries
             };
             tcoords = new TCoord[positions.Length];
             for (int i = 0; i < positions.Length; i++)
-                tcoords[i] = new TCoord(a != 0 ? (positions[i].x + w) / a : 0.5f, top != 0 ? positions[i].y / top : 0);
+                tcoords[i] = new TCoord(width != 0 ? (positions[i].x + w) / width : 0.5f, top != 0 ? positions[i].y / top : 0);
         }
 
         /// <summary>
