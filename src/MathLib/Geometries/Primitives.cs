@@ -64,7 +64,8 @@ namespace QUADATO.Harness.MathLib.Geometries
         /// <summary>
         /// A flat pin in the XY plane, facing +Z, whose tip is at the origin: a triangle from the
         /// tip up to y = tipHeight, topped by a width (centred on x = 0) by headHeight rectangle
-        /// from y = tipHeight to y = tipHeight + headHeight. Texture coordinates map the pin's bounds to (0,0)..(1,1).
+        /// from y = tipHeight to y = tipHeight + headHeight. Texture coordinates map the pin's
+        /// bounds to (0,0)..(1,1).
         /// </summary>
         public static void CreateFlatPin(float width, float headHeight, float tipHeight, ref Point3[] positions, ref int[] indices, ref TCoord[] tcoords)
         {
